@@ -1,0 +1,11 @@
+/*
+ * Serializable keyframe pairing a scale value with a time.
+ */
+using System;
+
+[Serializable]
+public struct PulseFrame
+{
+     public float scale;
+     public float time;
+}
