@@ -478,7 +478,7 @@ public class Critter : MonoBehaviour
         if (deathParticles != null)
         {
             // On mobile the particles are skipped at Low render quality.
-            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != RenderQuality.Low)
+            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low)
             {
                 if (set_position)
                 {
@@ -840,7 +840,7 @@ public class Critter : MonoBehaviour
     private void Update()
     {
         // A paused or unconfigured world freezes the animation in place.
-        if (_world == null || _world.State != GameState.Playing)
+        if (_world == null || _world.State != WorldState.Playing)
         {
             if (_animator != null)
             {

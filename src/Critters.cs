@@ -101,7 +101,7 @@ public class Critters : MonoBehaviour {
 
         // A new game binds to the saved critter data; other world types keep their existing data,
         // or create fresh data the first time.
-        if (_world.type == WorldType.NewGame)
+        if (_world.type == WorldType.Regular)
         {
             _data = SaveData.Instance.critters;
         }

@@ -189,7 +189,7 @@ public class Nut : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (_world == null || _world.State != GameState.Playing)
+        if (_world == null || _world.State != WorldState.Playing)
             return;
 
         if (_data.state == NutState.Dynamic)
@@ -305,7 +305,7 @@ public class Nut : MonoBehaviour
             _data.bounces ++;
 
             // The final bounce plays no bounce clip, because the end clip plays instead.
-            if (_settings.Sound != SettingLevel.Off && bounceClip != null && _data.bounces < _maxBounces)
+            if (_settings.Sound != SoundLevel.None && bounceClip != null && _data.bounces < _maxBounces)
                 _source.PlayOneShot(bounceClip, 0.85f);
         }
 
@@ -327,7 +327,7 @@ public class Nut : MonoBehaviour
                 // Points the burst straight up whatever the nut's spin.
                 nutParticles.transform.up = Vector3.up;
             }
-            if (_settings.Sound != SettingLevel.Off && endClip != null)
+            if (_settings.Sound != SoundLevel.None && endClip != null)
                 _source.PlayOneShot(endClip, 0.85f);
             _data.state = NutState.Expiring;
             transform.localRotation = Quaternion.identity;

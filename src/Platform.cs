@@ -9,34 +9,6 @@ using UnityEngine.InputSystem.XInput;
 using UnityEngine.SocialPlatforms.GameCenter;
 #endif
 
-#region HANDLER INTERFACES
-
-/// <summary>
-/// Interface for any authentication callback events.
-/// </summary>
-public interface IAuthenticationHandler
-{
-    /// <summary>
-    /// Event for when user authentication has completed.
-    /// </summary>
-    /// <param name="account">User account</param>
-    void AuthenticationCompleted(Account account);
-}
-
-/// <summary>
-/// Interface for any achievement callback events.
-/// </summary>
-public interface IAchievementHandler
-{
-    /// <summary>
-    /// Event for when an achievement has reached completion.
-    /// </summary>
-    /// <param name="achievement">Copmpleted achievement</param>
-    void AchievementCompleted(Achievement achievement);
-}
-
-#endregion // HANDLER INTERFACES
-
 /// <summary>
 /// Utility class to contain platform specific logic.  Note, while this class may
 /// utilize #if checks to choose which underlying logic to call, it exposes a
@@ -61,7 +33,7 @@ public class Platform
     public static bool HasGamepadDisconnected = false;
 
     // Controller type
-    public static ControllerType ActiveControllerType = Platform.ControllerType.Default;
+    public static ControllerType ActiveControllerType = ControllerType.Default;
 
     // Achievements
     private static Achievement[] _Achievements;
@@ -197,11 +169,11 @@ public class Platform
         // Get the type
         if (Gamepad.current is DualShockGamepad)
         {
-            ActiveControllerType = Platform.ControllerType.PlayStation;
+            ActiveControllerType = ControllerType.PlayStation;
         }
         else if (Gamepad.current is XInputController)
         {
-            ActiveControllerType = Platform.ControllerType.XBox;
+            ActiveControllerType = ControllerType.XBox;
         }
     }
 
@@ -278,7 +250,7 @@ public class Platform
             return;
 
         // Runtime time check to make sure the count matches the enum values.
-        if (definitions.Length != (int)AchievementType.COUNT)
+        if (definitions.Length != (int)AchievementType.Count)
             Debug.LogWarning("Mismatch between achievement count and enum");
 
         // Pre-load achievements

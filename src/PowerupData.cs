@@ -110,3 +110,39 @@ public class PowerupsData : IJSONWriteable, IJSONReadable
         return true;
     }
 }
+
+/// <summary>
+/// One pickup's changing state, which Powerup updates while it is live: whether it is still falling
+/// or has been activated, where it is, and the bonus it carries (extra coins for a gold pickup).
+/// Powerups hands the same object to the pickup on every spawn, so it must stay a reference type.
+/// </summary>
+public class PowerupData : IJSONWriteable, IJSONReadable
+{
+    public PowerupState state;
+    public Vector3 position;
+    public int bonus;
+
+    public bool ShouldWriteJSON() => true;
+
+    public void WriteJSON(JSONWriter writer)
+    {
+        writer.KeyValue("state", state, PowerupState.Falling);
+        writer.KeyValue("position", position);
+        writer.KeyValue("bonus", bonus, 0);
+    }
+
+    /// <summary>
+    /// Reads the keys in the order WriteJSON writes them and stops at the first one that fails.
+    /// </summary>
+    public bool ReadJSON(JSONReader reader)
+    {
+        if (!reader.KeyValue("state", out state, PowerupState.Falling))
+            return false;
+        if (!reader.KeyValue("position", ref position))
+            return false;
+        if (!reader.KeyValue("bonus", out bonus, 0))
+            return false;
+
+        return true;
+    }
+}

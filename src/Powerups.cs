@@ -66,7 +66,7 @@ public class Powerups : MonoBehaviour
     {
         _world = world;
         _mode = world.CurrentMode;
-        if (_world.type == WorldType.Standard)
+        if (_world.type == WorldType.Regular)
             _data = SaveData.Instance.powerups;
         else if (_data == null)
             _data = new PowerupsData();
@@ -211,7 +211,7 @@ public class Powerups : MonoBehaviour
 
             // With the Pacemaker upgrade a bonus pickup gets bonus 1 when Value() is at most 0.5,
             // otherwise 0.
-            if (powerup.type == PowerupType.Bonus && _world.HasUpgrade(UpgradeType.Pacemaker))
+            if (powerup.type == PowerupType.Life && _world.HasUpgrade(UpgradeType.Pacemaker))
                 // Use a 50% chance for the bonus
                 powerup.SetBonus(_data.random.Value() <= 0.5 ? 1 : 0);
         }
@@ -300,7 +300,7 @@ public class Powerups : MonoBehaviour
     private void Update()
     {
         if (_world == null ||
-            _world.State != World.WorldState.Playing ||
+            _world.State != WorldState.Playing ||
             _world.type == WorldType.Tutorial) return;
         // When every slot is full, both timers stop ticking until a slot frees up.
         if (_activeCount >= PowerupsData.MaxPowerups) return;

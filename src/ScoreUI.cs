@@ -205,7 +205,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
         }
         // The pre-decrement updates the stored page before the request: from page 2 this asks for
         // page 1.
-        FillScoresGlobal(_globalMode, GlobalScorePosition.Page, --_globalPage);
+        FillScoresGlobal(_globalMode, GlobalScorePosition.Explicit, --_globalPage);
         return true;
     }
 
@@ -227,7 +227,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
         {
             scrollDown[i].SetDisabled(true);
         }
-        FillScoresGlobal(_globalMode, GlobalScorePosition.Page, ++_globalPage);
+        FillScoresGlobal(_globalMode, GlobalScorePosition.Explicit, ++_globalPage);
         return true;
     }
 

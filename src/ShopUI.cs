@@ -111,9 +111,9 @@ public class ShopUI : MonoBehaviour {
 	/* Callbacks */
 	public void ButtonPurchase(int index) {
 		var result = _world.PurchaseUpgrade(index);
-		// A None result empties the slot; a Coins or Lives result twitches the matching counter
+		// A Success result empties the slot; a Coins or Lives result twitches the matching counter
 		// frame instead.
-		if (result == PurchaseResult.None) {
+		if (result == PurchaseResult.Success) {
 			SetEmpty(index);
 		} else if (result == PurchaseResult.Coins) {
 			StartCoroutine(SelectionUtils.AnimateTwitch(moneyFrame, moneyTwitch));
@@ -172,7 +172,7 @@ public class ShopUI : MonoBehaviour {
 		_type = type;
 		// The start shop uses index 0 of cardPositions and backgroundSprites and hides the stats
 		// frame; every other type uses index 1.
-		if (type == ShopType.Start) {
+		if (type == ShopType.Starter) {
 			title.text = "Choose One!";
 			statsFrame.gameObject.SetActive(false);
 			cardsFrame.gameObject.SetActive(true);

@@ -88,7 +88,7 @@ public class Slingshot : MonoBehaviour
         _world = world;
         _mode = world.CurrentMode;
 
-        if (_world.type == WorldType.Campaign)
+        if (_world.type == WorldType.Regular)
             _data = SaveData.Instance.slingshot;
         else if (_data == null)
             _data = new SlingshotData();
@@ -384,7 +384,7 @@ public class Slingshot : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != GameState.Playing || _world.type == WorldType.Menu)
+        if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Menu)
             return;
 
         if (_data.state == SlingshotState.Idle)

@@ -224,8 +224,8 @@ public class UpdatesUI : MonoBehaviour {
 			header.Append(note.version);
 			header.Append("  <size=65%>");
 			// The Release/Beta/Alpha label is only added when the current release type orders
-			// below ReleaseType.Steam.
-			if (release < ReleaseType.Steam) {
+			// below ReleaseType.Published.
+			if (release < ReleaseType.Published) {
 				string type = "Release";
 				string color = release_hex;
 				if (note.type == ReleaseType.Beta) {

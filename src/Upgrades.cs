@@ -58,10 +58,10 @@ public class UpgradePrice : IJSONWriteable, IJSONReadable
     /// </summary>
     public bool ReadJSON(JSONReader reader)
     {
-        if (!reader.KeyValue("coins", out coins)) return false;
-        if (!reader.KeyValue("lifes", out lifes)) return false;
-        if (!reader.KeyValue("allowCoin", out allowCoin)) return false;
-        if (!reader.KeyValue("allowLife", out allowLife)) return false;
+        if (!reader.KeyValue("coins", out coins, 0, true)) return false;
+        if (!reader.KeyValue("lifes", out lifes, 0, true)) return false;
+        if (!reader.KeyValue("allowCoin", out allowCoin, false, true)) return false;
+        if (!reader.KeyValue("allowLife", out allowLife, false, true)) return false;
         return true;
     }
 }
@@ -142,7 +142,7 @@ public class Upgrades
     public void Configure(World world)
     {
         _world = world;
-        if (_world.type == WorldType.Game) // Game, use save data
+        if (_world.type == WorldType.Regular) // Game, use save data
         {
             // Uses the save object's own instance, so changes made here are what gets saved.
             _data = SaveData.Instance.upgrades;

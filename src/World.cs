@@ -414,7 +414,7 @@ public class World : MonoBehaviour
       // charged or added.
       if (price.coins > _data.money)
       {
-        if (_settings.Sound != SoundType.Off)
+        if (_settings.Sound != SoundLevel.None)
         {
           _source.PlayOneShot(declineSound, 0.5f);
         }
@@ -429,7 +429,7 @@ public class World : MonoBehaviour
       // over. With 3 lives, a 3-life price is declined and a 2-life price leaves 1.
       if (price.lifes >= _data.lives)
       {
-        if (_settings.Sound != SoundType.Off)
+        if (_settings.Sound != SoundLevel.None)
         {
           _source.PlayOneShot(declineSound, 0.5f);
         }
@@ -519,7 +519,7 @@ public class World : MonoBehaviour
     }
 
     // Play random purchasing sound for ourselves.
-    if (_settings.Sound != SoundType.Off)
+    if (_settings.Sound != SoundLevel.None)
     {
       // Only reached on success; declines return earlier with the decline sound instead.
       _source.PlayOneShot(upgradeSound[Random.Range(0, upgradeSound.Length)], 0.5f);
@@ -543,7 +543,7 @@ public class World : MonoBehaviour
     if (_data.shopReroll > _data.money)
     {
       // A cost above current money is declined with no state change.
-      if (_settings.Sound != SoundType.Off)
+      if (_settings.Sound != SoundLevel.None)
       {
         _source.PlayOneShot(declineSound, 0.5f);
       }
@@ -748,7 +748,7 @@ public class World : MonoBehaviour
       }
 
       // We always want to play our start sound to signal the seed.
-      if (_settings.Sound != SoundType.Off)
+      if (_settings.Sound != SoundLevel.None)
       {
         // Plays even when the starter shop is about to open, to signal the new seed.
         _source.PlayOneShot(startSound, 0.5f);
@@ -867,7 +867,7 @@ public class World : MonoBehaviour
     }
 
     // We want to play our start sound to signal that we've resumed.
-    if (_settings.Sound != SoundType.Off)
+    if (_settings.Sound != SoundLevel.None)
     {
       // The start sound signals the resume, just as it signals a new seed in Reset.
       _source.PlayOneShot(startSound, 0.5f);
@@ -1026,7 +1026,7 @@ public class World : MonoBehaviour
     }
     // Outside the Game scene, only the state and the action set change; no UI changes and no save
     // is made.
-    if (type != WorldType.Game)
+    if (type != WorldType.Regular)
     {
       return;  // Don't update any UI elements outside of the main game.
     }
@@ -1232,7 +1232,7 @@ public class World : MonoBehaviour
 
     // Play a coin clink sound at a particular volume, mutate the money
     // state, and then update the game UI component.
-    if (_settings.Sound != SoundType.Off)
+    if (_settings.Sound != SoundLevel.None)
     {
       _source.PlayOneShot(moneySound, volume);
     }
@@ -1256,7 +1256,7 @@ public class World : MonoBehaviour
     }
 
     // Play a buzz or hit sound by the amount of change.
-    if (_settings.Sound != SoundType.Off)
+    if (_settings.Sound != SoundLevel.None)
     {
       // Only a negative change plays the loss sound; a change of zero plays the gain sound.
       if (change < 0)
@@ -1370,10 +1370,10 @@ public class World : MonoBehaviour
       // other things. Enables our upload too for the rerporting later.
       bool post = _settings.ShareScores && !_data.seeded;
       // Scores are shared only when the setting allows it and the game was not seeded. The flag
-      // passed here is true for any theme other than Original, and the leaderboard name is picked
+      // passed here is true for any theme other than Park, and the leaderboard name is picked
       // by the account type's index.
       Platform.ReportGame(_data.nuts, _data.parachuters,
-        _theme.type != ThemeType.Original, high,
+        _theme.type != ThemeType.Park, high,
         _mode.leaderboardNames[(int)account.Type], post);
 
       // Post our score to the server in the background, right away, and
@@ -1462,7 +1462,7 @@ public class World : MonoBehaviour
   {
     // Stream a sound as appropiate for the player destroy. We need
     // an output for the count to package into a summary stat.
-    if (_settings.Sound != SoundType.Off)
+    if (_settings.Sound != SoundLevel.None)
     {
       // The sound plays before anything is checked, even if no critters are present.
       _source.PlayOneShot(killSound, volume);
@@ -1494,7 +1494,7 @@ public class World : MonoBehaviour
     if (_data.timeStopRemaining <= 0.0f)
     {
       // The freeze sound plays only when no stop is running, so stacked stops stay silent.
-      if (_settings.Sound != SoundType.Off)
+      if (_settings.Sound != SoundLevel.None)
       {
         _source.PlayOneShot(timeStopSound, volume);
       }
@@ -1539,7 +1539,7 @@ public class World : MonoBehaviour
     }
     // Low render quality on mobile also disables weather.
     if (weather && Platform.IsMobilePlatform() &&
-      _settings.RenderQuality == RenderQualityType.Low)
+      _settings.RenderQuality == QualityLevel.Low)
     {
       weather = false;  // Disables on globe presence (too intensive).
     }
@@ -1708,7 +1708,7 @@ public class World : MonoBehaviour
     bool bloom = _theme.bloom;
     // The theme decides whether bloom is used, but low-quality mobile always turns it off.
     if (Platform.IsMobilePlatform() &&
-      _settings.RenderQuality == RenderQualityType.Low)
+      _settings.RenderQuality == QualityLevel.Low)
     {
       bloom = false;
     }
@@ -1780,7 +1780,7 @@ public class World : MonoBehaviour
 
     // Show our controller information if we have a controller and are the main
     // game action (not tutorial, where we don't have use for it still).
-    if (type == WorldType.Game)
+    if (type == WorldType.Regular)
     {
       // The controller prompt is shown in the Game scene only to beginners playing with a gamepad.
       if (Platform.HasGamepadInput && _stats.IsBeginner())
@@ -1801,7 +1801,7 @@ public class World : MonoBehaviour
     _pulseUI = true;
     // Pulsing stays on in the tutorial even on low-quality mobile.
     if (Platform.IsMobilePlatform() &&
-      _settings.RenderQuality == RenderQualityType.Low &&
+      _settings.RenderQuality == QualityLevel.Low &&
       type != WorldType.Tutorial)
     {
       _pulseUI = false;
@@ -1832,7 +1832,7 @@ public class World : MonoBehaviour
     // Short circuit on the gameover screen, our flag is on here, through
     // one of our managed properties, this just halts updating. Nothing else
     // here really is relevant anymore, and everything is fully managed.
-    if (_state == WorldState.Over || type != WorldType.Game)
+    if (_state == WorldState.Over || type != WorldType.Regular)
     {
       // Menu, tutorial and game-over scenes skip everything below, including clock, time stops and
       // shop timers.
@@ -2327,7 +2327,7 @@ public class World : MonoBehaviour
 
     // Handle our main game and select the correct data object from disk or
     // null init it for our other scene configurations of things.
-    if (type == WorldType.Game)
+    if (type == WorldType.Regular)
     {
       SaveData save = SaveData.Instance;
       // The mode comes from the static set by ChangeScene, or stays Endless by default.
@@ -2367,7 +2367,7 @@ public class World : MonoBehaviour
   {
     // Update our save state as needed if we are a main game. Otherwise,
     // we'll want to ensure that we do not make a save in our gameover scene.
-    if (type != WorldType.Game || _state == WorldState.Over)
+    if (type != WorldType.Regular || _state == WorldState.Over)
     {
       // Only Game scenes save, and never after game over, so the invalidated save written in
       // UpdateLives is not overwritten.

@@ -1,0 +1,14 @@
+namespace UnityEngine { public class Placeholder0 {} }
+namespace UnityEngine.UI { public class Placeholder1 {} }
+namespace TMPro { public class Placeholder2 {} }
+namespace UnityEngine.EventSystems { public class Placeholder3 {} }
+namespace UnityEngine.InputSystem { public class Placeholder4 {} }
+namespace UnityEngine.Rendering { public class Placeholder5 {} }
+namespace UnityEngine.Rendering.Universal { public class Placeholder6 {} }
+namespace UnityEngine.Pool { public class Placeholder7 {} }
+namespace UnityEngine.Events { public class Placeholder8 {} }
+namespace UnityEngine.SocialPlatforms.GameCenter { public class Placeholder9 {} }
+namespace UnityEngine.SceneManagement { public class Placeholder10 {} }
+namespace UnityEngine.Networking { public class Placeholder11 {} }
+namespace UnityEngine.InputSystem.XInput { public class Placeholder12 {} }
+namespace UnityEngine.InputSystem.DualShock { public class Placeholder13 {} }
