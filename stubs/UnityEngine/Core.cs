@@ -461,9 +461,10 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.frameCount++;
-            foreach (MonoBehaviour b in Live())
+            List<MonoBehaviour> live = Live();
+            foreach (MonoBehaviour b in live)
                 if (!b._started && b.isActiveAndEnabled && !b._destroyed) { b._started = true; Send(b, "Start"); }
-            foreach (MonoBehaviour b in Live())
+            foreach (MonoBehaviour b in live)
                 if (b._started && b.isActiveAndEnabled && !b._destroyed) Send(b, "Update");
             foreach (Coroutine c in _coroutines.ToArray())
             {
@@ -636,12 +637,8 @@ namespace UnityEngine
             if (value == null) return null;
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string || value is Delegate) return value;
-            if (value is Object && !map.ContainsKey(value) && !(value is GameObject || value is Component))
-            {
-                if (map.Count > 0) return value;
-            }
             if (map.TryGetValue(value, out object mapped)) return mapped;
-            if (value is Object) return value;
+            if (value is Object && map.Count > 0) return value;
             if (value is Array array)
             {
                 var na = (Array)array.Clone();
