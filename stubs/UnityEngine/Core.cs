@@ -482,6 +482,13 @@ namespace UnityEngine
                 LoadScene(PendingScene);
         }
 
+        // Ends the run as closing the game does: every live behaviour hears OnApplicationQuit.
+        public static void Quit()
+        {
+            foreach (MonoBehaviour b in Live())
+                if (!b._destroyed) Send(b, "OnApplicationQuit");
+        }
+
         // Runs frames of deltaTime until the given seconds have passed.
         public static void Advance(float seconds, float deltaTime = 1f / 30f)
         {
