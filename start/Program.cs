@@ -151,20 +151,18 @@ public static class Program
         switch (name)
         {
             case "navigate":
-                Vector2 move = direction switch
+                (Vector2 move, MoveDirection moveDir) = direction switch
                 {
-                    "up" => Vector2.up,
-                    "down" => Vector2.down,
-                    "left" => Vector2.left,
-                    "right" => Vector2.right,
-                    _ => Vector2.zero
+                    "up" => (Vector2.up, MoveDirection.Up),
+                    "down" => (Vector2.down, MoveDirection.Down),
+                    "left" => (Vector2.left, MoveDirection.Left),
+                    "right" => (Vector2.right, MoveDirection.Right),
+                    _ => (Vector2.zero, MoveDirection.None)
                 };
                 if (move == Vector2.zero)
                     return "navigate takes up, down, left or right";
                 world.OnNavigateAction(new InputAction.CallbackContext(InputActionPhase.Performed, move));
-                var axis = new AxisEventData(EventSystem.current) { moveVector = move };
-                axis.moveDir = direction == "up" ? MoveDirection.Up : direction == "down" ? MoveDirection.Down
-                    : direction == "left" ? MoveDirection.Left : MoveDirection.Right;
+                var axis = new AxisEventData(EventSystem.current) { moveVector = move, moveDir = moveDir };
                 Selected(target => ExecuteEvents.Execute(target, axis, ExecuteEvents.moveHandler));
                 break;
             case "submit":
