@@ -23,7 +23,12 @@ public class Tutorial : MonoBehaviour
 
     [Header("Setup")]
     public float autoTime = 4.0f;
-    public Vector3 critterOrigin = new Vector3(-8.0f, 0.0f, 0.0f);
+    public Vector3 critterOrigin = new Vector3(-1.0f, 0.0f, 0.0f);
+    /// <summary>
+    /// Walking and running critters come in from the edge, so a nut still in the air after the
+    /// last hit does not knock them out at once.
+    /// </summary>
+    public Vector3 walkerOrigin = new Vector3(-10.0f, 0.0f, 0.0f);
     public float critterSpeed = 0.0f;
     public float walkSpeed = 1.0f;
     public float runSpeed = 2.5f;
@@ -138,9 +143,9 @@ public class Tutorial : MonoBehaviour
         if (_state == TutorialState.Critter)
             _world.critters.SpawnCritter(CritterType.Hamster, critterOrigin, critterSpeed, CritterState.Walking);
         else if (_state == TutorialState.Walking)
-            _world.critters.SpawnCritter(CritterType.Hamster, critterOrigin, walkSpeed, CritterState.Walking);
+            _world.critters.SpawnCritter(CritterType.Hamster, walkerOrigin, walkSpeed, CritterState.Walking);
         else if (_state == TutorialState.Running)
-            _world.critters.SpawnCritter(CritterType.Squirrel, critterOrigin, runSpeed, CritterState.Walking);
+            _world.critters.SpawnCritter(CritterType.Squirrel, walkerOrigin, runSpeed, CritterState.Walking);
     }
 
     /// <summary>

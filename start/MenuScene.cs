@@ -155,7 +155,7 @@ public static partial class Scenes
     }
 
     // A page object with its click sound.
-    static T MenuPage<T>(Transform parent, string name) where T : PageUI
+    static T MenuPage<T>(Transform parent, string name) where T : Component
     {
         GameObject go = Ui(parent, name);
         go.AddComponent<AudioSource>();
@@ -189,13 +189,27 @@ public static partial class Scenes
         achievements.rowPrefab = row;
         page.achievements = achievements;
 
-        ScoreUI scores = Add<ScoreUI>(t, "Scores");
-        Transform s = scores.transform;
+        ScoreUI scores = Scores(t);
         page.scoreFrame = scores.GetComponent<RectTransform>();
         page.localSizeMin = new[] { new Vector2(0f, 0f), new Vector2(0f, 300f) };
         page.localSizeMax = new[] { new Vector2(-600f, -80f), new Vector2(0f, -80f) };
         page.globalSizeMin = new[] { new Vector2(0f, 0f), new Vector2(0f, 0f) };
         page.globalSizeMax = new[] { new Vector2(-100f, -80f), new Vector2(0f, -80f) };
+        page.scores = scores;
+
+        StatsUI stats = Add<StatsUI>(t, "StatsPanel");
+        Text(stats.transform, "StatsLabelsLeft", "Games\nLongest game");
+        Text(stats.transform, "StatsLabelsRight", "Nuts\nHits\nBounces");
+        stats.statsText = new[] { Text(stats.transform, "StatsLeft"), Text(stats.transform, "StatsRight") };
+        page.stats = stats;
+        return page;
+    }
+
+    // A scoreboard: the scroll frames, the loading spinner and failure text, and the row prefab.
+    static ScoreUI Scores(Transform parent)
+    {
+        ScoreUI scores = Add<ScoreUI>(parent, "Scores");
+        Transform s = scores.transform;
         GameObject frame = Ui(s, "ScrollFrame");
         GameObject framePortrait = Ui(s, "ScrollFramePortrait");
         scores.scrollFrame = new[] { frame, framePortrait };
@@ -239,14 +253,7 @@ public static partial class Scenes
         scores.scoreCurrent = new Color(0.6f, 0.3f, 0.1f);
         scores.scoreNormal = new Color(0.3f, 0.25f, 0.2f);
         scores.scoreEmpty = new Color(0.3f, 0.25f, 0.2f, 0.4f);
-        page.scores = scores;
-
-        StatsUI stats = Add<StatsUI>(t, "StatsPanel");
-        Text(stats.transform, "StatsLabelsLeft", "Games\nLongest game");
-        Text(stats.transform, "StatsLabelsRight", "Nuts\nHits\nBounces");
-        stats.statsText = new[] { Text(stats.transform, "StatsLeft"), Text(stats.transform, "StatsRight") };
-        page.stats = stats;
-        return page;
+        return scores;
     }
 
     // Theme, quality, weather and fullscreen on the left; sound, music and sharing on the right;
