@@ -150,6 +150,8 @@ public class GameUI : MonoBehaviour
         overStats[1].SetText("{0}", nuts);
         overStats[2].SetText(string.Format("{0:D2}:{1:D2}", minutes, seconds));
         overStats[3].SetText(RandomSeed.IntToString(seed));
+        // The scoreboard wakes with its frame, so the frame is shown before it is filled.
+        overFrame.SetActive(true);
         overScoreUI.FillScoresLocal(_world.CurrentMode.name, trail);
     }
 

@@ -240,8 +240,9 @@ public static class Program
             line = "[" + go.name + ": " + (toggle.isOn ? "on" : "off") + "]";
         else if (go.TryGetComponent(out Selectable selectable))
         {
-            string caption = go.GetComponentInChildren<TMP_Text>()?.text;
-            line = "[" + go.name + (caption != null && caption != go.name ? ": " + caption : "")
+            string caption = string.Join(" / ", go.GetComponentsInChildren<TMP_Text>()
+                .Where(label => label.enabled && !string.IsNullOrEmpty(label.text)).Select(label => label.text.Replace("\n", " ")));
+            line = "[" + go.name + (caption.Length > 0 && caption != go.name ? ": " + caption : "")
                 + (selectable.IsInteractable() ? "]" : " disabled]");
         }
         else if (go.TryGetComponent(out TMP_Text label) && label.enabled && !string.IsNullOrEmpty(label.text)
