@@ -241,6 +241,11 @@ public class GameUI : MonoBehaviour
     /// </summary>
     public void OnNavigateAction(Vector2 direction)
     {
+        if (_world.State == WorldState.Upgrade)
+        {
+            upgrade.Navigate(direction);
+            return;
+        }
         EventSystem events = EventSystem.current;
         if (events.currentSelectedGameObject != null && events.currentSelectedGameObject.activeInHierarchy)
             return;

@@ -46,6 +46,7 @@ public static partial class Scenes
         ui.musicButton = Button(p, "Music", ui.ButtonMusic);
         ui.musicButton.toggled = Img(ui.musicButton.transform, "On");
         Button(p, "Quit", ui.ButtonQuit);
+        Stack(p, 0f, -100f);
         ui.pauseFrame.SetActive(false);
 
         ui.overFrame = Ui(t, "GameOver");
@@ -55,6 +56,7 @@ public static partial class Scenes
         ui.overScoreUI = Scores(o);
         ui.restartButton = Button(o, "Restart", world.Restart, "Play Again");
         Button(o, "Quit", ui.ButtonQuit);
+        Stack(o, 0f, -100f);
         ui.overFrame.SetActive(false);
 
         ui.shop = BuildShop(t);
@@ -88,6 +90,9 @@ public static partial class Scenes
         shop.cardPositions = new[] { new Vector2(0f, -40f), new Vector2(0f, 0f) };
         shop.cards = Many(3, i => Card(shop.cardsFrame, "Card" + (i + 1), () => shop.ButtonPurchase(i)));
         shop.empties = Many(3, i => Img(shop.cardsFrame, "Empty" + (i + 1)));
+        Stack(w, 0f, -100f);
+        Stack(shop.statsFrame, 100f, 0f);
+        Stack(shop.cardsFrame, 300f, 0f);
         shop.windowPositions = new[] { new Vector2(0f, -1200f), new Vector2(0f, 0f) };
         shop.windowAnimation = 0.3f;
         shop.moneyPulse = shop.lifePulse = Pulse();

@@ -50,6 +50,9 @@ public static partial class Scenes
         ButtonUI settings = Button(buttons, "Settings", menu.ButtonSettings);
         ButtonUI nutopedia = Button(buttons, "Nutopedia", menu.ButtonNutopedia);
         Button(buttons, "Updates", menu.ButtonUpdates);
+        Stack(top, 100f, 0f);
+        Stack(buttons, 0f, -100f);
+        buttons.localPosition = new Vector3(0f, -200f, 0f);
 
         menu.fadeImage = Img(t, "Fade");
         menu.fadeImage.gameObject.SetActive(false);
@@ -60,7 +63,7 @@ public static partial class Scenes
         Transform pages = menu.pages.transform;
         menu.pageBackgrounds = Many(3, i => new Sprite());
         menu.pageSizes = new[] { new Vector2(1400f, 800f), new Vector2(1600f, 800f), new Vector2(900f, 1500f) };
-        Button(pages, "Back", menu.ButtonBack);
+        Button(pages, "Back", menu.ButtonBack).transform.localPosition = new Vector3(-600f, 400f, 0f);
         SettingsUI settingsUI = MenuSettings(world, menu, pages);
         menu.pageEntries = new[]
         {
@@ -110,6 +113,11 @@ public static partial class Scenes
         Transform quit = Modal(MainMenuUIModal.Quit, "Quit the game?");
         Button(quit, "QuitYes", menu.ButtonQuit, "Quit");
         menu.modalSelections[4] = Button(quit, "QuitNo", menu.ButtonNoReset, "Stay").gameObject;
+        foreach (GameObject modal in menu.modals)
+        {
+            modal.transform.localPosition = new Vector3(2000f, 0f, 0f);
+            Stack(modal.transform, 0f, -100f);
+        }
 
         return menu;
     }
@@ -306,6 +314,8 @@ public static partial class Scenes
         };
         page.soundMusic = Toggle(right, "Music", page.ToggleMusic);
         page.shareScores = Toggle(right, "ShareScores", page.ToggleSharing);
+        Stack(left, 0f, -100f);
+        Stack(right, 0f, -100f);
         return page;
     }
 
@@ -473,6 +483,9 @@ public static partial class Scenes
         page.seededButton = Button(s, "PlaySeed", page.ButtonPlaySeeded, "Play");
         page.seededPlay = Img(page.seededButton.transform, "PlayIcon");
         page.seededSprite = new Sprite();
+        Stack(r, 0f, -100f);
+        Stack(page.newGame.transform, 400f, 0f);
+        Stack(s, 0f, -100f);
         return page;
     }
 

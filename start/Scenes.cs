@@ -118,6 +118,14 @@ public static partial class Scenes
         return field;
     }
 
+    // Lays the parent's children out one step apart, so that moves between controls find their
+    // neighbours as in the editor's layout.
+    public static void Stack(Transform parent, float dx, float dy)
+    {
+        for (int i = 0; i < parent.childCount; i++)
+            parent.GetChild(i).localPosition = new Vector3(dx * i, dy * i, 0f);
+    }
+
     public static PulseFrame[] Pulse()
     {
         return new PulseFrame[] { new PulseFrame { scale = 1.2f, time = 0.1f }, new PulseFrame { scale = 1f, time = 0.1f } };
