@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,8 +8,7 @@ public class MenuTests
     [Fact]
     public void NameModalThenPagesOpenAndCloseByTypedCommands()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "menu-test-" + Guid.NewGuid().ToString("N")));
-        Program.Start();
+        Play.Open();
         Assert.Contains("[NameOkay", Program.Screen());
 
         Assert.Equal("ok", Program.Run("type NameInput Ada"));

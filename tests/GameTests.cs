@@ -1,0 +1,175 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// The game's jobs as the player meets them from the start program.
+public class GameTests
+{
+    [Fact]
+    public void EndlessGameShowsTheDisplayThenEntersTheScoreStatsAndAchievements()
+    {
+        Play.NewPlayer();
+        string screen = Play.Start("Endless");
+        Assert.Contains("Lives: 3", screen);
+        Assert.Contains("Mode: Endless", screen);
+
+        screen = Play.Until("Game Over");
+        int score = Play.Number(screen, "OverScore");
+        int nuts = Play.Number(screen, "OverNuts");
+        Assert.True(score > 0);
+        Assert.Contains("Rank: 1\nHeading: ", screen);
+        Assert.Contains("Score: " + score, screen);
+
+        screen = Play.Run("press Quit", "wait 3", "press Progress", "wait 1");
+        Assert.Contains("Finish a game. (completed)", screen);
+        Assert.Contains($"Fire 100 nuts. ({nuts}/100)", screen);
+        screen = Play.Run("action pageright", "wait 1");
+        Assert.Contains("Score: " + score, screen);
+        Assert.Contains("StatsLeft: 1 / ", screen);
+        Assert.Contains($"StatsRight: {nuts} / ", screen);
+    }
+
+    [Fact]
+    public void PauseSwitchesSoundAndMusicResumesAndQuitsToTheMenu()
+    {
+        Play.NewPlayer();
+        Play.Start("Endless");
+        AudioSource music = Play.Find<Music>().GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
+
+        string screen = Play.Run("action pause", "wait 2");
+        Assert.Contains("PauseTitle: Paused", screen);
+        Assert.Equal(WorldState.Paused, Play.Find<World>().State);
+        Assert.Contains("Sound: None", Play.Run("press Sound"));
+        Play.Run("press Music");
+        Assert.False(music.isPlaying);
+        Assert.False(Settings.Instance.SoundMusic);
+
+        screen = Play.Run("press Resume");
+        Assert.DoesNotContain("Paused", screen);
+        Assert.Equal(WorldState.Playing, Play.Find<World>().State);
+
+        screen = Play.Run("action pause", "press Quit", "wait 3");
+        Assert.StartsWith("scene menu", screen);
+        Assert.Contains("[Resume]", Play.Run("press Play", "wait 1"));
+    }
+
+    [Fact]
+    public void ScavengerRoundEndsInTheShopWhichBuysRerollsAndDeclines()
+    {
+        Play.NewPlayer();
+        string screen = Play.StartSeeded(Play.ScavengerSeed);
+        Assert.Contains("[Card1: ", screen);
+        screen = Play.Run("press Card2", "wait 1");
+        Assert.Contains("Mode: Scavenger - Round 1", screen);
+        Assert.Equal(1, Play.Find<World>().NumActiveUpgrades);
+
+        screen = Play.Until("[Continue]");
+        Assert.Contains("RoundTitle: Round 1", screen);
+        int total = Play.Number(screen, "Total");
+        Assert.Equal(Play.Number(screen, "Collected") + Play.Number(screen, "Bonus"), total);
+
+        screen = Play.Run("press Continue", "wait 1");
+        Assert.Equal(total, Play.Number(screen, "ShopMoney"));
+        Assert.Contains("Reroll $<size=43>1</size>", screen);
+        screen = Play.Run("press Reroll", "wait 1");
+        Assert.Equal(total - 1, Play.Number(screen, "ShopMoney"));
+        Assert.Contains("Reroll $<size=43>2</size>", screen);
+
+        // Buys the first card, rerolls at the rising price while the money lasts, then buys what is
+        // left until a card costs more than the money and is declined.
+        int money = total - 1 - int.Parse(Regex.Match(screen, @"\[Card1: [^\]]*\$(\d+)\]").Groups[1].Value);
+        screen = Play.Run("press Card1", "wait 1");
+        Assert.Equal(money, Play.Number(screen, "ShopMoney"));
+        Assert.DoesNotContain("[Card1: ", screen);
+        Assert.Equal(2, Play.Find<World>().NumActiveUpgrades);
+        for (int reroll; money >= (reroll = Play.Number(screen, @"Reroll \$<size=43>")); )
+        {
+            money -= reroll;
+            screen = Play.Run("press Reroll", "wait 1");
+            Assert.Equal(money, Play.Number(screen, "ShopMoney"));
+        }
+        bool declined = false;
+        foreach (Match card in Regex.Matches(screen, @"\[(Card\d): [^\]]*\$(\d+)\]"))
+        {
+            bool afford = int.Parse(card.Groups[2].Value) <= money;
+            declined |= !afford;
+            money -= afford ? int.Parse(card.Groups[2].Value) : 0;
+            screen = Play.Run("press " + card.Groups[1].Value, "wait 1");
+            Assert.Equal(money, Play.Number(screen, "ShopMoney"));
+            Assert.Equal(!afford, screen.Contains(card.Value));
+        }
+        Assert.True(declined);
+
+        screen = Play.Run("press Close", "wait 1");
+        Assert.Contains("Mode: Scavenger - Round 2", screen);
+        Assert.Contains("Money: $" + money, screen);
+        screen = Play.Run("action pause", "press Upgrades", "wait 1");
+        Assert.Contains("[Upgrade1: ", screen);
+    }
+
+    [Fact]
+    public void ContinueRestoresTheSaveANewGameReplacesItAndAnEditedOneIsRefused()
+    {
+        string dir = Play.NewPlayer();
+        Play.StartSeeded(Play.ScavengerSeed);
+        string played = Play.Run("press Card1", "fire 0.4", "wait 1", "fire 0.7", "wait 1");
+        Play.Run("action pause", "press Quit", "wait 3");
+
+        Play.Open(dir);
+        string resume = Play.Run("press Play", "wait 1");
+        Assert.Contains("ResumeMode: Scavenger", resume);
+        Assert.Contains("ResumeSeed: " + Play.ScavengerSeed, resume);
+        string continued = Play.Run("press Continue", "wait 3");
+        foreach (string line in new[] { "Score", "Money", "Lives", "Nuts", "Mode", "Seed" })
+            Assert.Equal(Regex.Match(played, line + ": .*").Value, Regex.Match(continued, line + ": .*").Value);
+
+        Play.Run("action pause", "press Quit", "wait 3");
+        Play.Start("Endless");
+        Assert.Equal(GameModeType.Endless, SaveData.Instance.world.mode);
+        Play.Run("action pause", "press Quit", "wait 3");
+
+        string file = Path.Combine(dir, "save.json");
+        File.WriteAllText(file, File.ReadAllText(file).Replace("\"lives\": 3", "\"lives\": 9"));
+        Play.Open(dir);
+        Assert.Contains("[Resume disabled]", Play.Run("press Play", "wait 1"));
+    }
+
+    [Fact]
+    public void TheSeedOfASavedGameReplaysTheSameGame()
+    {
+        Play.NewPlayer();
+        Play.Start("Endless");
+        string first = Play.Run(Play.Volley);
+        Play.Run("action pause", "press Quit", "wait 3", "press Play", "wait 1", "press CopySeed");
+
+        string seeded = Play.Run("press Seeded", "press PasteSeed", "wait 1");
+        Assert.Contains("SeededMode: Endless", seeded);
+        Play.Run("press PlaySeed", "wait 3");
+        string second = Play.Run(Play.Volley);
+        Assert.Equal(first.Replace("Seed: Seed ", "Seed: Seeded "), second);
+    }
+
+    [Fact]
+    public void TutorialWalksHintByHintToTheEndAndSkipMarksItSeen()
+    {
+        Play.Open();
+        string screen = Play.Run("type NameInput Ada", "press NameOkay", "press Play", "wait 2");
+        string hint = Regex.Match(screen, "Hint: .*").Value;
+        Assert.StartsWith("scene Tutorial", screen);
+        screen = Play.Run("fire 0.5", "wait 2");
+        Assert.NotEqual(hint, Regex.Match(screen, "Hint: .*").Value);
+        for (int i = 0; i < 30 && !screen.StartsWith("scene menu"); i++)
+            screen = Play.Run("fire 0.5", "wait 2");
+        Assert.StartsWith("scene menu", screen);
+        Assert.Contains("[Endless: ", Play.Run("press Play", "wait 1"));
+
+        Play.Open();
+        screen = Play.Run("type NameInput Bo", "press NameOkay", "press Play", "wait 2", "press Decline", "wait 2");
+        Assert.StartsWith("scene menu", screen);
+        Assert.StartsWith("scene Tutorial", Play.Run("press Play", "wait 2"));
+        Play.Run("press Skip", "wait 2");
+        Assert.Contains("[Endless: ", Play.Run("press Play", "wait 1"));
+    }
+}
