@@ -172,4 +172,81 @@ public class GameTests
         Play.Run("press Skip", "wait 2");
         Assert.Contains("[Endless: ", Play.Run("press Play", "wait 1"));
     }
+
+    [Fact]
+    public void SharedScoresReachTheOnlineBoardAndTheResetModalRemovesThem()
+    {
+        Play.Open();
+        Play.Run("type NameInput Cy", "press NameOkay", "press Play", "wait 1", "press Skip", "wait 2");
+        Play.Start("Endless");
+        int score = Play.Number(Play.Until("Game Over"), "OverScore");
+        string board = Play.Run("press Quit", "wait 3", "press Progress", "action pageright", "action pageright", "wait 2");
+        Assert.Contains("Heading: Cy\nScore: " + score, board);
+
+        Play.Run("action back", "press Settings", "wait 1", "press ShareScores", "press ResetYes", "wait 1");
+        board = Play.Run("action back", "press Progress", "action pageright", "action pageright", "wait 2");
+        Assert.DoesNotContain("Heading: Cy", board);
+    }
+
+    [Fact]
+    public void PickupsChangeLivesMoneyAndTimeAndKnockOutTheField()
+    {
+        Play.NewPlayer();
+        Play.StartSeeded(Play.ScavengerSeed);
+        Play.Run("press Card1", "wait 1");
+        World world = Play.Find<World>();
+        int money = Play.Number(Program.Screen(), "Money");
+        world.powerups.SpawnPowerup(PowerupType.Coin, new Vector3(0f, 5f, 0f)).Consume();
+        Assert.Equal(money + 1, Play.Number(Play.Run("wait 1"), "Money"));
+
+        world.powerups.SpawnPowerup(PowerupType.Clock, new Vector3(0f, 5f, 0f)).Consume();
+        Assert.True(world.TimeStopped);
+
+        string screen = Play.Run("wait 6");
+        while (Play.Number(screen, "Lives") == 3)
+            screen = Play.Run("wait 1");
+        int lives = Play.Number(screen, "Lives");
+        world.powerups.SpawnPowerup(PowerupType.Life, new Vector3(0f, 5f, 0f)).Consume();
+        Assert.Equal(lives + 1, Play.Number(Play.Run("wait 0"), "Lives"));
+
+        Play.Run("wait 2");
+        Assert.True(world.critters.CountActive(true) > 0);
+        world.powerups.SpawnPowerup(PowerupType.Death, new Vector3(0f, 5f, 0f)).Consume();
+        Assert.Equal(0, world.critters.CountActive(true));
+    }
+
+    [Fact]
+    public void WallsComeWithTheirUpgradeAndStopCrittersAndPuddlesSlowThem()
+    {
+        Play.NewPlayer();
+        Play.StartSeeded(Play.ScavengerSeed);
+        World world = Play.Find<World>();
+        Assert.False(world.obstacles.SpawnObstacle(ObstacleType.Wall, 0f));
+        Assert.Contains("Dart Board", Play.Run("press Card2", "wait 1", "action pause", "press Upgrades"));
+        Play.Run("action back", "press Resume");
+
+        Critter walker = null;
+        float free = 0f, x = 0f;
+        for (int i = 0; i < 20 && free <= 0f; i++)
+        {
+            walker = null;
+            foreach (GameObject go in Engine.AllObjects)
+                if (go.activeInHierarchy && go.GetComponent<Critter>() != null)
+                    walker = go.GetComponent<Critter>();
+            x = walker == null ? 0f : walker.transform.position.x;
+            Play.Run("wait 0.5");
+            free = walker == null ? 0f : walker.transform.position.x - x;
+        }
+        Assert.True(free > 0f);
+
+        world.obstacles.AddGlobalSlow(1f);
+        x = walker.transform.position.x;
+        Play.Run("wait 0.5");
+        Assert.InRange(walker.transform.position.x - x, 0.01f, free * 0.75f);
+
+        x = walker.transform.position.x;
+        Assert.True(world.obstacles.SpawnObstacle(ObstacleType.Wall, x + 0.5f));
+        Play.Run("wait 2");
+        Assert.InRange(walker.transform.position.x, x - 2f, x + 0.2f);
+    }
 }
