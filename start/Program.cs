@@ -245,8 +245,7 @@ public static class Program
             line = "[" + go.name + (caption.Length > 0 && caption != go.name ? ": " + caption : "")
                 + (selectable.IsInteractable() ? "]" : " disabled]");
         }
-        else if (go.TryGetComponent(out TMP_Text label) && label.enabled && !string.IsNullOrEmpty(label.text)
-            && !(transform.parent != null && transform.parent.GetComponent<Selectable>() != null))
+        else if (go.TryGetComponent(out TMP_Text label) && label.enabled && !string.IsNullOrEmpty(label.text))
             line = go.name + ": " + label.text.Replace("\n", " / ");
         if (line != null)
             text.Append(' ', depth * 2).AppendLine(line);

@@ -176,8 +176,7 @@ public class GameTests
     [Fact]
     public void SharedScoresReachTheOnlineBoardAndTheResetModalRemovesThem()
     {
-        Play.Open();
-        Play.Run("type NameInput Cy", "press NameOkay", "press Play", "wait 1", "press Skip", "wait 2");
+        Play.NewPlayer("Cy");
         Play.Start("Endless");
         int score = Play.Number(Play.Until("Game Over"), "OverScore");
         string board = Play.Run("press Quit", "wait 3", "press Progress", "action pageright", "action pageright", "wait 2");

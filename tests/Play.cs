@@ -38,11 +38,11 @@ static class Play
         return Program.Screen();
     }
 
-    // A new player named Ada who skips the tutorial, back on the main menu.
-    public static string NewPlayer()
+    // A new player who skips the tutorial, back on the main menu.
+    public static string NewPlayer(string name = "Ada")
     {
         string dir = Open();
-        Run("type NameInput Ada", "press NameOkay", "press Play", "wait 1", "press Skip", "wait 2");
+        Run("type NameInput " + name, "press NameOkay", "press Play", "wait 1", "press Skip", "wait 2");
         return dir;
     }
 
@@ -56,13 +56,13 @@ static class Play
         return Run("press Play", "wait 1", "press Seeded", "type Seed " + seed, "press PlaySeed", "wait 3");
     }
 
-    // Fires volleys until the screen shows one of the texts.
-    public static string Until(params string[] texts)
+    // Fires volleys until the screen shows the text.
+    public static string Until(string text)
     {
         for (int i = 0; i < 60; i++)
         {
             string screen = Run(Volley);
-            if (Array.Exists(texts, screen.Contains))
+            if (screen.Contains(text))
                 return screen;
         }
         return Program.Screen();
