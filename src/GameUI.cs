@@ -4,14 +4,16 @@
  * The pause screen holds resume, restart, upgrades, sound, music and quit-to-menu buttons; the
  * shop, the upgrade view, the round-over card and the game-over screen with its scoreboard are
  * switched on and off by World as its state changes. Configure must run first, because it hands
- * World to the shop and the upgrade view and sets the sound and music buttons from the settings.
+ * World to the shop and the upgrade view, sets the sound and music buttons from the settings and
+ * registers the notice that shows a completed achievement's title for a few seconds.
  */
+using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class GameUI : MonoBehaviour
+public class GameUI : MonoBehaviour, IAchievementHandler
 {
     [Header("Screens")]
     public GameObject gameFrame;
@@ -41,6 +43,11 @@ public class GameUI : MonoBehaviour
     public Image shopTimer;
     public Image upgradeEffect;
     public PulseFrame[] pulseFrames;
+    /// <summary>
+    /// Notice of a completed achievement, hidden until one completes.
+    /// </summary>
+    public TextMeshProUGUI achievementText;
+    public float achievementSeconds = 3f;
 
     [Header("Pause")]
     public GameObject disconnectText;
@@ -63,6 +70,24 @@ public class GameUI : MonoBehaviour
         shop.Configure(world);
         upgrade.Configure(world);
         RefreshSound();
+        Platform.SetAchievementHandler(this);
+    }
+
+    /// <summary>
+    /// Shows the completed achievement's title for a few seconds.
+    /// </summary>
+    public void AchievementCompleted(Achievement achievement)
+    {
+        StartCoroutine(ShowAchievement(achievement.Title));
+    }
+
+    private IEnumerator ShowAchievement(string title)
+    {
+        achievementText.SetText(title);
+        achievementText.gameObject.SetActive(true);
+        yield return new WaitForSeconds(achievementSeconds);
+        if (achievementText.text == title)
+            achievementText.gameObject.SetActive(false);
     }
 
     public void UpdateScore(int score, bool pulse)
@@ -85,7 +110,7 @@ public class GameUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the new count; a loss pulses the life that went, a gain the new top life.
+    /// Shows the new count; a change pulses the lives frame, as the display is one count.
     /// </summary>
     public void UpdateLives(int lives_old, int lives, bool show, bool pulse)
     {

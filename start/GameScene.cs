@@ -62,6 +62,8 @@ public static partial class Scenes
         ui.shop = BuildShop(t);
         ui.upgrade = BuildUpgrade(world, t);
         ui.roundOver = BuildRoundOver(ui, t);
+        ui.achievementText = Text(t, "Achievement");
+        ui.achievementText.gameObject.SetActive(false);
         ui.fadeImage = Img(t, "Fade");
         return ui;
     }
