@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -9,7 +10,7 @@ public class GameTests
     [Fact]
     public void EndlessGameShowsTheDisplayThenEntersTheScoreStatsAndAchievements()
     {
-        Play.NewPlayer();
+        string dir = Play.NewPlayer();
         string screen = Play.Start("Endless");
         Assert.Contains("Lives: 3", screen);
         Assert.Contains("Mode: Endless", screen);
@@ -20,6 +21,8 @@ public class GameTests
         Assert.True(score > 0);
         Assert.Contains("Rank: 1\nHeading: ", screen);
         Assert.Contains("Score: " + score, screen);
+        Assert.Contains("Achievement: That's Nuts", screen);
+        Assert.DoesNotContain("That's Nuts", Play.Run("wait 3"));
 
         screen = Play.Run("press Quit", "wait 3", "press Progress", "wait 1");
         Assert.Contains("Finish a game. (completed)", screen);
@@ -28,6 +31,15 @@ public class GameTests
         Assert.Contains("Score: " + score, screen);
         Assert.Contains("StatsLeft: 1 / ", screen);
         Assert.Contains($"StatsRight: {nuts} / ", screen);
+
+        // Opened again, the score is still listed, and the next game over keeps both in order.
+        Play.Open(dir);
+        screen = Play.Run("press Progress", "wait 1", "action pageright", "wait 1");
+        Assert.Matches($@"Rank: 1\nHeading: \d+/\d+/\d+\nScore: {score}\n", screen);
+        Play.Run("action back", "wait 1");
+        Play.Start("Endless");
+        int next = Play.Number(Play.Until("Game Over"), "OverScore");
+        Assert.Matches($@"Rank: 1\n[^\n]+\nScore: {Math.Max(score, next)}\nRank: 2\n[^\n]+\nScore: {Math.Min(score, next)}\n", Program.Screen());
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -139,7 +140,9 @@ namespace UnityEngine
                 foreach (JsonNode item in (JsonArray)node) list.Add(Read(item, type.GetGenericArguments()[0], null));
                 return list;
             }
-            object obj = existing ?? Activator.CreateInstance(type, true);
+            // As Unity does, a type without a constructor taking no parameters is made without one.
+            object obj = existing ?? (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null
+                ? RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type, true));
             if (node is JsonObject fields)
                 foreach (FieldInfo f in Fields(type))
                     if (fields.TryGetPropertyValue(f.Name, out JsonNode value))
