@@ -424,7 +424,7 @@ public class Backdrop : MonoBehaviour
                 if (j > theme.treeGap && j < vertexCount - theme.treeGap)
                 {
                     // Place a tree?
-                    if (treeIndex < treesPerLayer - 1)
+                    if (_treeLayers != null && treeIndex < treesPerLayer - 1)
                     {
                         // Columns strictly more than treeGap from each end are the only ones
                         // allowed, so the buffer j ± treeGap stays inside _treeFill.

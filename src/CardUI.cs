@@ -188,8 +188,12 @@ public class CardUI : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IPoin
             _source.Stop();
 
         int index = selected ? 1 : 0;
-        priceTag.sprite = priceTagSprites[index];
-        price.color = priceColors[index];
+        // A card without a price tag has only its details to restyle.
+        if (priceTag != null)
+        {
+            priceTag.sprite = priceTagSprites[index];
+            price.color = priceColors[index];
+        }
         
         details.localScale = detailScales[index];
 
@@ -208,7 +212,8 @@ public class CardUI : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IPoin
                 StopCoroutine(_priceCoroutine);
             // Stopping the earlier coroutine first keeps two animations from driving the tag's
             // rotation at once.
-            _priceCoroutine = StartCoroutine(SelectionUtils.AnimateAngles(_priceTransform, priceAnimationAngles, priceAnimationTime));
+            if (_priceTransform != null)
+                _priceCoroutine = StartCoroutine(SelectionUtils.AnimateAngles(_priceTransform, priceAnimationAngles, priceAnimationTime));
             
             if (_settings.Sound == SoundLevel.Full && _source != null)
             {

@@ -567,7 +567,7 @@ public class Critter : MonoBehaviour
         }
 
         // A parachute still above its stowed height sinks at 1.5 times the ditching speed.
-        if (parachute != null && _data.parachutePosition.y + _data.position.y > parachuteHeight.x)
+        if (parachute != null && _data.parachutePosition.y > parachuteHeight.x)
         {
             _data.parachutePosition.y -= parachuteSpeed * Time.deltaTime * 1.5f;
             parachute.gameObject.transform.localPosition = _data.parachutePosition;

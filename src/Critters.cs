@@ -719,10 +719,11 @@ public class Critters : MonoBehaviour {
             _data.fallProbability = fallProbability.y;
         }
 
-        // Each end is capped from above on its own, e.g. (0,2) plus gain (0.5,0.5) with max (1,4)
-        // goes to (0.5,2.5), then (1,3), then (1,3.5).
+        // The range widens on its own ends: the left is capped from below and the right from above,
+        // e.g. (-2,2) plus gain (-0.5,0.5) with max (-3,4) goes to (-2.5,2.5), then (-3,3), then
+        // (-3,3.5).
         _data.fallPosition += fallPositionGain;
-        if (_data.fallPosition.x >= fallPositionMax.x)
+        if (_data.fallPosition.x <= fallPositionMax.x)
         {
             _data.fallPosition.x = fallPositionMax.x;
         }

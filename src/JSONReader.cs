@@ -123,8 +123,8 @@ public class JSONReader
 
 	public bool Value( out string value )
 	{
-		// A quoted string is read up to the next quote character, with no escape sequences
-		// recognised, so a value cannot contain a quote.
+		// A quoted string is read up to the next unescaped quote character, undoing the escapes
+		// that JSONWriter writes.
 		value = string.Empty;
 		if ( _hasError )
 		{
@@ -228,9 +228,17 @@ public class JSONReader
 		if ( _shouldRecord )
 		{
 			// Floats are recorded rounded to the nearest int: 2.4 and 2.0 both record 2, and 2.5
-			// records 2 because ties round to even. A value outside the int range, or NaN, makes
-			// Convert.ToInt32 throw OverflowException here.
-			_hash.Append( Convert.ToInt32( value ) );
+			// records 2 because ties round to even. A value outside the int range, or NaN, is an
+			// error.
+			try
+			{
+				_hash.Append( Convert.ToInt32( value ) );
+			}
+			catch ( OverflowException )
+			{
+				_hasError = true;
+				return false;
+			}
 		}
 		return true;
 	}
@@ -1967,14 +1975,21 @@ public class JSONReader
 		}
 
 		_builder.Clear();
-		// Key text runs to the next quote with no escape handling. End of data inside a key is
-		// fatal.
+		// Key text runs to the next unescaped quote. End of data inside a key is fatal.
 		while ( true )
 		{
 			if ( _index >= _data.Length )
 			{
 				_hasError = true;
 				return Result.Malformed;
+			}
+			if ( _data[ _index ] == _TokenEscape )
+			{
+				if ( ! ConsumeEscape() )
+				{
+					return Result.Malformed;
+				}
+				continue;
 			}
 			if ( _data[ _index ] == _TokenQuote )
 			{
@@ -2042,7 +2057,15 @@ public class JSONReader
 			if ( quoted )
 			{
 				// Inside quotes every character up to the closing quote is taken literally,
-				// including commas and braces.
+				// including commas and braces, and an escape gives the character it stands for.
+				if ( _data[ _index ] == _TokenEscape )
+				{
+					if ( ! ConsumeEscape() )
+					{
+						return false;
+					}
+					continue;
+				}
 				if ( _data[ _index ] != _TokenQuote )
 				{
 					_builder.Append( _data[ _index++ ] );
@@ -2089,6 +2112,30 @@ public class JSONReader
 			_builder.Append( _data[ _index++ ] );
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// Reads the escape at the backslash into _builder: \uXXXX gives the character of that code,
+	/// any other character, such as a quote or a backslash, stands for itself. An escape cut off
+	/// by the end of data, or a code that is not four hex digits, is an error.
+	/// </summary>
+	private bool ConsumeEscape()
+	{
+		_index++;
+		if ( _index < _data.Length && _data[ _index ] != 'u' )
+		{
+			_builder.Append( _data[ _index++ ] );
+			return true;
+		}
+		if ( _index + 4 < _data.Length
+			&& ushort.TryParse( _data.Substring( _index + 1, 4 ), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out ushort code ) )
+		{
+			_builder.Append( ( char )code );
+			_index += 5;
+			return true;
+		}
+		_hasError = true;
+		return false;
 	}
 
 	/// <summary>
@@ -2278,6 +2325,7 @@ public class JSONReader
 	private static char	_TokenBeginArray	= '[';
 	private static char	_TokenEndArray		= ']';
 	private static char	_TokenQuote			= '\"';
+	private static char	_TokenEscape		= '\\';
 	private static char	_TokenKeySeparator	= ':';
 	private static char	_TokenValueSeparator= ',';
 

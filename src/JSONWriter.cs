@@ -158,11 +158,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyObjectPrettyFmt, key);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyObjectPrettyFmt, Escape(key));
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyObjectFmt, key);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyObjectFmt, Escape(key));
         }
         // Raising the depth and resetting _first means the first member gets no leading comma and
         // is indented one level deeper.
@@ -203,11 +203,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyArrayPrettyFmt, key);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyArrayPrettyFmt, Escape(key));
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyArrayFmt, key);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyArrayFmt, Escape(key));
         }
         _depth++;
         _first = true;
@@ -252,6 +252,25 @@ public class JSONWriter
     // Values
     // ################################
 
+    /// <summary>
+    /// Escapes a quote and a backslash with a backslash and writes a control character as \uXXXX,
+    /// so a"b is written a\"b and a line break \u000A. Null gives an empty text.
+    /// </summary>
+    private static string Escape(string text)
+    {
+        var escaped = new StringBuilder();
+        foreach (char c in text ?? string.Empty)
+        {
+            if (c == '"' || c == '\\')
+                escaped.Append('\\').Append(c);
+            else if (c < ' ')
+                escaped.AppendFormat(CultureInfo.InvariantCulture, "\\u{0:X4}", (int)c);
+            else
+                escaped.Append(c);
+        }
+        return escaped.ToString();
+    }
+
     public void Value<T> (T value) where T : struct
     {
         // For any struct T, the value is written and recorded as Convert.ToInt32(value), so the
@@ -287,7 +306,7 @@ public class JSONWriter
 
     public void Value(string value)
     {
-        // The string goes into the hash as is and is wrapped in quotes in the output.
+        // The string goes into the hash as is, and is escaped and wrapped in quotes in the output.
         WriteContinuation();
         if (_pretty)
         {
@@ -301,7 +320,7 @@ public class JSONWriter
         }
 
         // Create JSON value
-        _builder.AppendFormat(CultureInfo.InvariantCulture, _ValueStrFmt, value);
+        _builder.AppendFormat(CultureInfo.InvariantCulture, _ValueStrFmt, Escape(value));
     }
 
     /// <summary>
@@ -522,11 +541,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, Convert.ToInt32(value));
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, Escape(key), Convert.ToInt32(value));
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, Convert.ToInt32(value));
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, Escape(key), Convert.ToInt32(value));
         }
     }
 
@@ -553,11 +572,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, Escape(key), value);
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, Escape(key), value);
         }
     }
 
@@ -582,11 +601,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, Escape(key), value);
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, Escape(key), value);
         }
     }
 
@@ -611,11 +630,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyStrValuePrettyFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyStrValuePrettyFmt, Escape(key), Escape(value));
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyStrValueFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyStrValueFmt, Escape(key), Escape(value));
         }
     }
 
@@ -644,11 +663,11 @@ public class JSONWriter
         if (_pretty)
         {
             _builder.Append(' ', _indent * _depth);
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, Escape(key), value);
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, value);
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, Escape(key), value);
         }
     }
 
@@ -675,11 +694,11 @@ public class JSONWriter
             _builder.Append(' ', _indent * _depth);
             // The boolean text goes in as an unquoted literal, so JSON readers see a boolean and
             // not a string.
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, key, value ? "true" : "false");
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValuePrettyFmt, Escape(key), value ? "true" : "false");
         }
         else
         {
-            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, key, value ? "true" : "false");
+            _builder.AppendFormat(CultureInfo.InvariantCulture, _KeyValueFmt, Escape(key), value ? "true" : "false");
         }
     }
 

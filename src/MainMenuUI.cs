@@ -88,6 +88,7 @@ public class MainMenuUI : MonoBehaviour, IMoveHandler, ISubmitHandler {
 	/// </summary>
 	private Vector2 _lastSize;
 	private bool _bottomButtons;
+	private bool _laidOut;
 	private bool _vertical;
 	private AudioSource _audioSource;
 	private Settings _settings;
@@ -477,10 +478,11 @@ public class MainMenuUI : MonoBehaviour, IMoveHandler, ISubmitHandler {
 		bool bottom_buttons = _lastSize.y / _lastSize.x >= bottomButtonAspect;
 		bool vertical = _lastSize.y > _lastSize.x;
 		// Returns early when neither flag changed, so a resize within the same layout does
-		// nothing.
-		if ((vertical == _vertical) && (bottom_buttons == _bottomButtons)) {
+		// nothing; the first pass always lays out.
+		if (_laidOut && (vertical == _vertical) && (bottom_buttons == _bottomButtons)) {
 			return;
 		}
+		_laidOut = true;
 		_vertical = vertical;
 		_bottomButtons = bottom_buttons;
 		Vector2 min = Vector2.zero;

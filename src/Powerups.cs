@@ -141,22 +141,23 @@ public class Powerups : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns null when this type already has poolSize instances out. Otherwise it takes the first
-    /// null slot and hands the instance that slot's data object and index, then records the type so
-    /// the slot is saved.
+    /// Returns null when this type already has poolSize instances out or every slot is taken.
+    /// Otherwise it takes the first null slot and hands the instance that slot's data object and
+    /// index, then records the type so the slot is saved.
     /// </summary>
     public Powerup SpawnPowerup(PowerupType type, Vector3 position)
     {
         var pool = _pools[(int)type];
         if (pool.CountActive >= poolSize) return null;
 
-        var index = 0;
+        var index = -1;
         for (var i = 0; i < PowerupsData.MaxPowerups; i++)
         {
             if (_activePowerups[i] != null) continue;
             index = i;
             break;
         }
+        if (index < 0) return null;
 
         position.z = depth;
 

@@ -145,7 +145,14 @@ public class Slingshot : MonoBehaviour
         guide.gameObject.SetActive(false);
         animationBone.transform.localRotation = Quaternion.Euler(baseAngle, -90.0f, 0.0f);
 
-        _data.currentIndex = SpawnNut(_data.current);
+        // With every slot in flight the sling recoils, and the nut comes once a slot frees.
+        if (_activeCount < SlingshotData.MaxNuts)
+            _data.currentIndex = SpawnNut(_data.current);
+        else
+        {
+            _data.currentIndex = -1;
+            _data.state = SlingshotState.Recoiling;
+        }
         _data.recoil = 0.0f;
         _velocityGain = velocityGain;
         _fireTimeout = fireTimeout;

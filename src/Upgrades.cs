@@ -345,6 +345,14 @@ public class Upgrades
             while (true) // falldown to lower tiers when exhausted
             {
                 int choices = _generateUpgradeCounts[tier];
+                // On the regular shop, a tier with no unique upgrade left is exhausted too.
+                if (type == ShopType.Regular)
+                {
+                    int unique = 0;
+                    for (int j = 0; j < choices; ++j)
+                        if (_world.upgrades[_generateUpgrades[tier, j]].unique) ++unique;
+                    if (unique == 0) choices = 0;
+                }
                 if (choices == 0)   // Exhausted choices, move to next tier
                 {
                     if (tier == 0) // End, no more upgrades available

@@ -194,9 +194,9 @@ public static partial class Scenes
         critters.poolSize = 4;
         critters.depth = 0.05f;
         critters.fallHeight = new Vector2(6f, 8f);
-        critters.fallPosition = new Vector2(-7f, -2f);
-        critters.fallPositionGain = new Vector2(0.1f, 0.2f);
-        critters.fallPositionMax = new Vector2(-2f, 6f);
+        critters.fallPosition = new Vector2(-2f, 2f);
+        critters.fallPositionGain = new Vector2(-0.1f, 0.2f);
+        critters.fallPositionMax = new Vector2(-6f, 6f);
         critters.spawnRateBase = new Vector2(2.5f, 4f);
         critters.spawnRateGain = new Vector2(-0.04f, -0.06f);
         critters.spawnRateLimit = new Vector2(0.8f, 1.5f);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,9 @@ public class GameTests
         string screen = Play.Start("Endless");
         Assert.Contains("Lives: 3", screen);
         Assert.Contains("Mode: Endless", screen);
+        // After a spawn the fall range has widened by its gain, not jumped to its widest.
+        Critters critters = Play.Find<World>().critters;
+        Assert.InRange(SaveData.Instance.critters.fallPosition.x, critters.fallPositionMax.x + 0.01f, critters.fallPosition.x - 0.01f);
 
         screen = Play.Until("Game Over");
         int score = Play.Number(screen, "OverScore");
@@ -122,6 +126,31 @@ public class GameTests
     }
 
     [Fact]
+    public void AShopTierOfConsumablesAloneIsPassedOver()
+    {
+        Play.NewPlayer();
+        Play.StartSeeded(Play.ScavengerSeed);
+        Play.Run("press Card1", "wait 1");
+        // Every slot rolls the common tier, where one unique upgrade is left among consumables.
+        World world = Play.Find<World>();
+        world.upgradeProbabilities = new[] { 1f, 1f };
+        bool kept = false;
+        foreach (Upgrade upgrade in world.upgrades)
+            if (upgrade.rarity == UpgradeRarity.Common && upgrade.unique)
+            {
+                upgrade.unique = !kept && !world.HasUpgrade(upgrade.type);
+                kept |= upgrade.unique;
+            }
+        Task<string> shop = Task.Run(() =>
+        {
+            Play.Until("[Continue]");
+            return Play.Run("press Continue", "wait 1");
+        });
+        Assert.True(shop.Wait(60000));
+        Assert.Single(Regex.Matches(shop.Result, @"\[Card\d: "));
+    }
+
+    [Fact]
     public void ContinueRestoresTheSaveANewGameReplacesItAndAnEditedOneIsRefused()
     {
         string dir = Play.NewPlayer();
@@ -138,6 +167,25 @@ public class GameTests
             Assert.Equal(Regex.Match(played, line + ": .*").Value, Regex.Match(continued, line + ": .*").Value);
 
         Play.Run("action pause", "press Quit", "wait 3");
+        // A game saved with a nut in flight in every slot restarts, and the sling loads once one
+        // of them has gone.
+        foreach (NutInstance nut in SaveData.Instance.slingshot.instances)
+        {
+            nut.type = NutType.Acorn;
+            nut.data.state = NutState.Dynamic;
+            nut.data.position[0] = new Vector3(0f, 5f, 0f);
+        }
+        SaveData.Instance.slingshot.currentIndex = -1;
+        SaveData.Instance.slingshot.state = SlingshotState.Recoiling;
+        SaveData.Instance.Save();
+        Play.Run("press Play", "wait 1", "press Continue");
+        while (!Program.Screen().StartsWith("scene Game"))
+            Play.Run("wait 0");
+        Play.Run("wait 0", "action pause", "press Restart", "wait 1");
+        Play.Run("press Card1", "wait 2", "fire 0.4");
+        Assert.Equal(1, SaveData.Instance.world.nuts);
+        Play.Run("action pause", "press Quit", "wait 3");
+
         Play.Start("Endless");
         Assert.Equal(GameModeType.Endless, SaveData.Instance.world.mode);
         Play.Run("action pause", "press Quit", "wait 3");
@@ -224,6 +272,12 @@ public class GameTests
         Assert.True(world.critters.CountActive(true) > 0);
         world.powerups.SpawnPowerup(PowerupType.Death, new Vector3(0f, 5f, 0f)).Consume();
         Assert.Equal(0, world.critters.CountActive(true));
+
+        // With every slot taken, no more pickups are laid, whatever their kind.
+        PowerupType[] kinds = { PowerupType.Coin, PowerupType.Clock, PowerupType.Life, PowerupType.Death };
+        for (int i = 0; i < 8; i++)
+            world.powerups.SpawnPowerup(kinds[i % 4], new Vector3(0f, 5f, 0f));
+        Assert.Equal(PowerupsData.MaxPowerups, world.powerups.NumActive);
     }
 
     [Fact]

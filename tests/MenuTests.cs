@@ -11,6 +11,11 @@ public class MenuTests
     {
         Play.Open();
         Assert.Contains("[NameOkay", Program.Screen());
+        // A landscape screen hangs the top buttons from the top from the first frame.
+        MainMenuUI menu = Play.Find<MainMenuUI>();
+        RectTransform top = menu.topButtons.GetComponent<RectTransform>();
+        Assert.Equal(1f, top.anchorMin.y);
+        Assert.Equal(-menu.topButtonsPosition, top.anchoredPosition.y);
 
         Assert.Equal("ok", Program.Run("type NameInput Ada"));
         Assert.Equal("ok", Program.Run("press NameOkay"));
@@ -31,6 +36,8 @@ public class MenuTests
     public void NameAndEverySettingAreKeptAfterARestart()
     {
         string dir = Play.NewPlayer();
+        // A theme whose tree count may be zero still builds its backdrop.
+        Play.Find<World>().themes[1].treeCount = new Vector2Int(0, 100);
         string screen = Play.Run("press Settings", "wait 1", "type PlayerName Bea",
             "choose Theme 1", "choose Quality 0", "press Weather", "press Fullscreen", "choose Sound 1", "press Music", "press ShareScores");
         Assert.Contains("[ResetYes: Remove]", screen);

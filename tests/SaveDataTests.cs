@@ -40,3 +40,45 @@ public class SaveDataTests
         Assert.False(Fresh(dir).valid);
     }
 }
+
+// Text with quotes, backslashes and line breaks, as a key, a value and an element of a list.
+public class JSONTextTests
+{
+    private const string Text = "a \"b\" c:\\d\n{e}";
+
+    private class Note : IJSONWriteable, IJSONReadable
+    {
+        public string text;
+        public string[] list = new string[1];
+
+        public bool ShouldWriteJSON() => true;
+
+        public void WriteJSON(JSONWriter writer)
+        {
+            writer.KeyValue(Text, text);
+            writer.KeyValue("list", list);
+        }
+
+        public bool ReadJSON(JSONReader reader)
+        {
+            return reader.KeyValue(Text, out text, null, true) && reader.KeyValue("list", list, true);
+        }
+    }
+
+    [Fact]
+    public void TextIsWrittenAsJsonAndReadBackAsItWas()
+    {
+        var writer = new JSONWriter();
+        writer.Value(new Note { text = Text, list = new[] { Text } });
+        using (var json = System.Text.Json.JsonDocument.Parse(writer.ToString()))
+        {
+            Assert.Equal(Text, json.RootElement.GetProperty(Text).GetString());
+            Assert.Equal(Text, json.RootElement.GetProperty("list")[0].GetString());
+        }
+
+        var read = new Note();
+        Assert.True(new JSONReader(writer.ToString()).Value(read));
+        Assert.Equal(Text, read.text);
+        Assert.Equal(Text, read.list[0]);
+    }
+}
