@@ -126,7 +126,7 @@ public class GameTests
     }
 
     [Fact]
-    public void AShopTierOfConsumablesAloneIsPassedOver()
+    public async Task AShopTierOfConsumablesAloneIsPassedOver()
     {
         Play.NewPlayer();
         Play.StartSeeded(Play.ScavengerSeed);
@@ -141,13 +141,12 @@ public class GameTests
                 upgrade.unique = !kept && !world.HasUpgrade(upgrade.type);
                 kept |= upgrade.unique;
             }
-        Task<string> shop = Task.Run(() =>
+        string shop = await Task.Run(() =>
         {
             Play.Until("[Continue]");
             return Play.Run("press Continue", "wait 1");
-        });
-        Assert.True(shop.Wait(60000));
-        Assert.Single(Regex.Matches(shop.Result, @"\[Card\d: "));
+        }).WaitAsync(TimeSpan.FromMinutes(1));
+        Assert.Single(Regex.Matches(shop, @"\[Card\d: "));
     }
 
     [Fact]
