@@ -149,10 +149,7 @@ public class Slingshot : MonoBehaviour
         if (_activeCount < SlingshotData.MaxNuts)
             _data.currentIndex = SpawnNut(_data.current);
         else
-        {
-            _data.currentIndex = -1;
             _data.state = SlingshotState.Recoiling;
-        }
         _data.recoil = 0.0f;
         _velocityGain = velocityGain;
         _fireTimeout = fireTimeout;
