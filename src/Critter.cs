@@ -728,7 +728,7 @@ public class Critter : MonoBehaviour
             {
                 if (_settings.Sound == SoundLevel.Full)
                 {
-                    Upgrade upgrade = _world.upgrades[18];
+                    Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
                     if (upgrade.clip != null)
                     {
                         _audioSource.PlayOneShot(upgrade.clip, 0.25f);
@@ -748,7 +748,7 @@ public class Critter : MonoBehaviour
 
                     if (_settings.Sound == SoundLevel.Full)
                     {
-                        Upgrade upgrade = _world.upgrades[19];
+                        Upgrade upgrade = _world.upgrades[(int)UpgradeType.SillyPutty];
                         if (upgrade.clip != null)
                         {
                             _audioSource.PlayOneShot(upgrade.clip, 0.25f);

@@ -126,14 +126,14 @@ public class Critters : MonoBehaviour {
             return;
         }
 
-        // Size 8 is the upper bound on any type value used as an index.
-        _critterPools = new ObjectPool<Critter>[8];
+        // CritterType.Count is the upper bound on any type value used as an index.
+        _critterPools = new ObjectPool<Critter>[(int)CritterType.Count];
         for (int i = 0; i < critterPrefabs.Length; ++i)
         {
             _critterPools[(int)critterPrefabs[i].type] = CreatePool(critterPrefabs[i].gameObject);
         }
 
-        _bonusCritters = new Critter[8];
+        _bonusCritters = new Critter[(int)CritterType.Count];
         for (int i = 0; i < bonusPrefabs.Length; ++i)
         {
             // Bonus instances are not pooled: each is created inactive and reused by switching it

@@ -42,9 +42,9 @@ public struct GameSettings
     {
     GameSettings settings = new GameSettings{
         weather = PlayerPrefs.GetInt(_WeatherKey, 1) > 0,
-        theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, 0),
+        theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, (int)ThemeType.Park),
         music = PlayerPrefs.GetInt(_SoundMusicKey, 1) > 0,
-        soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, 2),
+        soundLevel = (SoundLevel)PlayerPrefs.GetInt(_SoundLevelKey, (int)SoundLevel.Full),
         tutorial = PlayerPrefs.GetInt(_TutorialKey, 0) > 0,
         share = PlayerPrefs.GetInt(_ShareScoresKey, 0) > 0,
         shareConsent = PlayerPrefs.GetInt(_ShareScoresConsentKey, 0) > 0

@@ -71,7 +71,7 @@ public class Powerups : MonoBehaviour
         else if (_data == null)
             _data = new PowerupsData();
 
-        _pools = new ObjectPool<Powerup>[4]; // We have a static number of powerups
+        _pools = new ObjectPool<Powerup>[(int)PowerupType.Count]; // We have a static number of powerups
 
         for (var i = 0; i < prefabs.Length; i++) _pools[(int)prefabs[i].type] = CreatePool(prefabs[i].gameObject);
 

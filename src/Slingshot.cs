@@ -96,8 +96,8 @@ public class Slingshot : MonoBehaviour
         if (_world.type == WorldType.Menu)
             return;
 
-        // Four pools indexed by nut type, so every prefab's type value must be below 4.
-        _nutPools = new ObjectPool<Nut>[4];
+        // One pool for each nut type, so every prefab's type value must be below NutType.Count.
+        _nutPools = new ObjectPool<Nut>[(int)NutType.Count];
         for (int i = 0; i < prefabs.Length; i++)
             _nutPools[(int)prefabs[i].type] = CreateNutPool(prefabs[i].gameObject);
 

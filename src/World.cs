@@ -1325,7 +1325,7 @@ public class World : MonoBehaviour
       }
       if (_upgrades.HasUpgrade(UpgradeType.Aspirin))
       {
-        gameUI.PulseUpgrade(upgrades[1].effect);
+        gameUI.PulseUpgrade(upgrades[(int)UpgradeType.Aspirin].effect);
         // Clears the field at quarter volume after pulsing the effect taken from the upgrades
         // array.
         KillAll(0.25f);
@@ -1439,7 +1439,7 @@ public class World : MonoBehaviour
       2 : 0;
     // Returns false when no critter was killed; Update then leaves the talisman timer expired and
     // retries every frame.
-    if (!critters.KillRandom(upgrades[11].effect, rosary))
+    if (!critters.KillRandom(upgrades[(int)UpgradeType.Talisman].effect, rosary))
     {
       return false;
     }

@@ -81,7 +81,7 @@ public class WorldData : IJSONWriteable, IJSONReadable
     {
         writer.KeyValue("state", state, WorldState.Playing);
         writer.KeyValue("mode", mode, GameModeType.Endless);
-        writer.KeyValue("seed", seed, 0U);
+        writer.KeyValue("seed", seed, RandomSeed.InvalidSeed);
         writer.KeyValue("seeded", seeded, false);
 
         writer.KeyValue("score", score, 0);
@@ -116,7 +116,7 @@ public class WorldData : IJSONWriteable, IJSONReadable
     {
         if (!reader.KeyValue("state", out state, WorldState.Playing)) return false;
         if (!reader.KeyValue("mode", out mode, GameModeType.Endless)) return false;
-        if (!reader.KeyValue("seed", out seed, 0U)) return false;
+        if (!reader.KeyValue("seed", out seed, RandomSeed.InvalidSeed)) return false;
         if (!reader.KeyValue("seeded", out seeded, false)) return false;
 
         if (!reader.KeyValue("score", out score, 0)) return false;
