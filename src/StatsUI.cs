@@ -24,13 +24,14 @@ public class StatsUI : MonoBehaviour {
 
 	/* Interface */
 	public void FillStats(string mode) {
-		var top = _stats.StatsForMode(mode);
-		// Splits longest seconds, e.g. 125.7 gives minutes 2 and seconds 125 - 120 = 5, shown as
+		var game_stats = _stats.StatsForMode(mode);
+		// Splits longest seconds, e.g. 125 gives minutes 2 and seconds 125 - 120 = 5, shown as
 		// "02:05".
-		int minutes = (int)(top.longest / 60);
-		int seconds = (int)top.longest - 60 * minutes;
-		statsText[0].text = string.Format("{0:N0}\n{1:D2}:{2:D2}", top.games, minutes, seconds);
-		statsText[1].text = string.Format("{0:N0}\n{1:N0}\n{2:N0}", top.nuts, top.hits, top.bounces);
+		int minutes = game_stats.longest / 60;
+		int seconds = game_stats.longest - 60 * minutes;
+		statsText[0].text = string.Format("{0:N0}\n{1:D2}:{2:D2}", game_stats.games, minutes, seconds);
+		statsText[1].text = string.Format("{0:N0}\n{1:N0}\n{2:N0}",
+			game_stats.nuts, game_stats.hits, game_stats.bounces);
 	}
 
 	/* Unity */
