@@ -1,6 +1,6 @@
 /*
- * The rest of ProgressUI: up and down page the global leaderboard, and UpdateSizes fits the score
- * frame and the mode dropdown to the tab shown and the orientation (index 0 landscape, 1
+ * ProgressUI's paging and layout: up and down page the global leaderboard, and UpdateSizes fits
+ * the score frame and the mode dropdown to the tab shown and the orientation (index 0 landscape, 1
  * portrait).
  */
 using UnityEngine;

@@ -1,5 +1,5 @@
 /*
- * The rest of ScoreUI: fetching pages of the shared board and writing score arrays into the rows.
+ * ScoreUI's rows: fetching pages of the shared board and writing score arrays into the rows.
  * FillScoresGlobal shows the loading spinner and starts the fetch for a position: Home asks for the
  * player's own page, Explicit for a numbered page, and Initial shows what the score post brought
  * back, waiting for it while the post is still in flight. SetHighScores fills the rows, colours the
