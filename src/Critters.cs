@@ -170,12 +170,12 @@ public class Critters : MonoBehaviour {
         {
             _data.spawnRate = spawnRateLimit;
             // Equals the speed scale reached after 100 successful spawns' worth of gain.
-            _data.speedScale = speedScaleBase + speedScaleGain * (float)100.0;
+            _data.speedScale = speedScaleBase + speedScaleGain * 100.0f;
             _data.bonusRate = bonusRateLimit;
             _data.fallProbability = fallProbability.y;
             // Midpoint of the start and max fall ranges, e.g. start (-2,2) and max (-6,6) give
             // (-4,4).
-            _data.fallPosition = (fallPositionMax + fallPosition) * (float)0.5;
+            _data.fallPosition = (fallPositionMax + fallPosition) * 0.5f;
         }
         else
         {
@@ -188,8 +188,8 @@ public class Critters : MonoBehaviour {
 
         // The first regular spawn comes after a quarter of the base minimum gap, e.g. 4 s gives 1
         // s; the bonus countdown starts at three quarters of its base minimum.
-        _data.spawnRemaining = spawnRateBase.x * (float)0.25;
-        _data.bonusRemaining = bonusRateBase.x * (float)0.75;
+        _data.spawnRemaining = spawnRateBase.x * 0.25f;
+        _data.bonusRemaining = bonusRateBase.x * 0.75f;
 
         // Occupied slots go back to their pools; free slots still get their saved type cleared, so
         // stale save data cannot bring them back in Reload.
@@ -438,7 +438,7 @@ public class Critters : MonoBehaviour {
         if (_world.HasUpgrade(UpgradeType.NutCracker))
         {
             // For example, a radius of 2 becomes 3.
-            radius *= (float)1.5;
+            radius *= 1.5f;
         }
 
         // The non-allocating query fills at most the buffer's length, so extra hits beyond the
@@ -607,7 +607,7 @@ public class Critters : MonoBehaviour {
             }
 
             _data.bonusRemaining -= Time.deltaTime;
-            if (_data.bonusRemaining > (float)0.0)
+            if (_data.bonusRemaining > 0.0f)
             {
                 return;
             }
@@ -628,7 +628,7 @@ public class Critters : MonoBehaviour {
             // A skipped spawn still advances the rate, but by only half the gain.
             if (special)
             {
-                _data.bonusRate += bonusRateGain * (float)0.5;
+                _data.bonusRate += bonusRateGain * 0.5f;
             }
             else
             {
@@ -745,7 +745,7 @@ public class Critters : MonoBehaviour {
         }
         if (_data.spawnRate.y <= _data.spawnRate.x)
         {
-            _data.spawnRate.y = _data.spawnRate.x + (float)0.05;
+            _data.spawnRate.y = _data.spawnRate.x + 0.05f;
         }
         if (_data.spawnRate.y < spawnRateLimit.y)
         {

@@ -99,8 +99,8 @@ public class CrittersData : IJSONWriteable, IJSONReadable
             instances[i] = new CritterInstance();
         }
 
-        critterGenerator = new QuasiRandomInt(NumRegularTypes, (float)0.2);
-        bonusGenerator = new QuasiRandomInt(NumBonusTypes, (float)0.3);
+        critterGenerator = new QuasiRandomInt(NumRegularTypes, 0.2f);
+        bonusGenerator = new QuasiRandomInt(NumBonusTypes, 0.3f);
         random = new RandomInt();
     }
 
@@ -120,9 +120,9 @@ public class CrittersData : IJSONWriteable, IJSONReadable
         writer.KeyValue("fallPosition", fallPosition);
         // The three floats are written with 0 as their default, matching the defaults used when
         // reading.
-        writer.KeyValue("spawnRemaining", spawnRemaining, (float)0.0);
-        writer.KeyValue("bonusRemaining", bonusRemaining, (float)0.0);
-        writer.KeyValue("fallProbability", fallProbability, (float)0.0);
+        writer.KeyValue("spawnRemaining", spawnRemaining, 0.0f);
+        writer.KeyValue("bonusRemaining", bonusRemaining, 0.0f);
+        writer.KeyValue("fallProbability", fallProbability, 0.0f);
 
         writer.KeyValue("critterGenerator", critterGenerator);
         writer.KeyValue("bonusGenerator", bonusGenerator);
@@ -157,15 +157,15 @@ public class CrittersData : IJSONWriteable, IJSONReadable
         {
             return false;
         }
-        if (!reader.KeyValue("spawnRemaining", out spawnRemaining, (float)0.0))
+        if (!reader.KeyValue("spawnRemaining", out spawnRemaining, 0.0f))
         {
             return false;
         }
-        if (!reader.KeyValue("bonusRemaining", out bonusRemaining, (float)0.0))
+        if (!reader.KeyValue("bonusRemaining", out bonusRemaining, 0.0f))
         {
             return false;
         }
-        if (!reader.KeyValue("fallProbability", out fallProbability, (float)0.0))
+        if (!reader.KeyValue("fallProbability", out fallProbability, 0.0f))
         {
             return false;
         }

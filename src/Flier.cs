@@ -13,7 +13,7 @@ public class Flier : Critter
 
         // A non-negative bounceSpeed means knockback: the critter drifts back while the speed
         // decays, and once it turns negative, normal forward motion resumes.
-        if (_data.bounceSpeed >= (float)0.0)
+        if (_data.bounceSpeed >= 0.0f)
         {
             pos_x -= _data.bounceSpeed * Time.deltaTime;
             _data.bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;
@@ -35,13 +35,13 @@ public class Flier : Critter
                     Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
                     if (upgrade.clip != null)
                     {
-                        _audioSource.PlayOneShot(upgrade.clip, (float)0.25);
+                        _audioSource.PlayOneShot(upgrade.clip, 0.25f);
                     }
                 }
                 Kill(Vector3.zero, 0, true, true, false);
                 return true;
             }
-            else if (_data.bounceSpeed <= (float)0.0)
+            else if (_data.bounceSpeed <= 0.0f)
             {
                 if (_world.HasUpgrade(UpgradeType.SillyPutty))
                 {
@@ -52,7 +52,7 @@ public class Flier : Critter
                         Upgrade upgrade = _world.upgrades[(int)UpgradeType.SillyPutty];
                         if (upgrade.clip != null)
                         {
-                            _audioSource.PlayOneShot(upgrade.clip, (float)0.25);
+                            _audioSource.PlayOneShot(upgrade.clip, 0.25f);
                         }
                     }
                 }
@@ -70,7 +70,7 @@ public class Flier : Critter
 
                     if (_animator != null)
                     {
-                        _animator.speed = _data.baseSpeedScale * (float)0.5;
+                        _animator.speed = _data.baseSpeedScale * 0.5f;
                     }
                 }
 

@@ -22,7 +22,7 @@ public class Guide : MonoBehaviour
     {
         // Solves y0 + vy0 t + 0.5 gravity t² = target; multiplying this root by _divisor gives one
         // time step.
-        float delta = Mathf.Sqrt(vy0 * vy0 - (float)2.0 * gravity * (y0 - target));
+        float delta = Mathf.Sqrt(vy0 * vy0 - 2.0f * gravity * (y0 - target));
 
         float numerator = (-vy0 - delta) * _divisor;
 
@@ -31,7 +31,7 @@ public class Guide : MonoBehaviour
             float time = i * numerator;
 
             _positions[i].x = x0 + vx0 * time;
-            _positions[i].y = y0 + vy0 * time + (float)0.5 * gravity * time * time;
+            _positions[i].y = y0 + vy0 * time + 0.5f * gravity * time * time;
             _positions[i].z = depth;
         }
 
@@ -46,6 +46,6 @@ public class Guide : MonoBehaviour
         _positions = new Vector3[resolution];
 
         // Holds 1 / (gravity (resolution − 1)), e.g. resolution 11 gives ten equal time steps.
-        _divisor = (float)1.0 / (gravity * (resolution - (float)1.0));
+        _divisor = 1.0f / (gravity * (resolution - 1.0f));
     }
 }

@@ -20,7 +20,7 @@ public class Jumper : Critter
 
         // A fresh critter starts mid-arc at half jump speed, with a full delay before its next
         // jump.
-        _data.jumpSpeed = jumpSpeed * (float)0.5;
+        _data.jumpSpeed = jumpSpeed * 0.5f;
         _data.jumpRemaining = jumpDelay;
     }
     public override void Reload(CritterData data, int active_index)
@@ -45,7 +45,7 @@ public class Jumper : Critter
 
         if (_animator != null)
         {
-            _animator.speed = (float)1.0;
+            _animator.speed = 1.0f;
 
             if (was_jumping && _data.jumpSpeed < landThreshold)
             {
@@ -65,7 +65,7 @@ public class Jumper : Critter
 
         float pos_x = _data.position.x;
 
-        if (_data.bounceSpeed >= (float)0.0)
+        if (_data.bounceSpeed >= 0.0f)
         {
             pos_x -= _data.bounceSpeed * Time.deltaTime;
             _data.bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;
@@ -85,13 +85,13 @@ public class Jumper : Critter
                     Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
                     if (upgrade.clip != null)
                     {
-                        _audioSource.PlayOneShot(upgrade.clip, (float)0.25);
+                        _audioSource.PlayOneShot(upgrade.clip, 0.25f);
                     }
                 }
                 Kill(Vector3.zero, 0, true, true, false);
                 return true;
             }
-            else if (_data.bounceSpeed <= (float)0.0)
+            else if (_data.bounceSpeed <= 0.0f)
             {
                 if (_world.HasUpgrade(UpgradeType.SillyPutty))
                 {
@@ -102,7 +102,7 @@ public class Jumper : Critter
                         Upgrade upgrade = _world.upgrades[(int)UpgradeType.SillyPutty];
                         if (upgrade.clip != null)
                         {
-                            _audioSource.PlayOneShot(upgrade.clip, (float)0.25);
+                            _audioSource.PlayOneShot(upgrade.clip, 0.25f);
                         }
                     }
                 }
@@ -133,7 +133,7 @@ public class Jumper : Critter
     {
         _data.jumpRemaining -= Time.deltaTime;
 
-        if (_data.jumpRemaining < (float)0.0)
+        if (_data.jumpRemaining < 0.0f)
         {
             // Starts a new arc at full jump speed with a small lift and step forward, a fresh
             // delay and knockback reset to zero.
@@ -146,16 +146,16 @@ public class Jumper : Critter
 
             _data.jumpSpeed = jumpSpeed;
 
-            _data.position.y += (float)0.1;
-            _data.position.x += (float)0.1;
+            _data.position.y += 0.1f;
+            _data.position.x += 0.1f;
 
             _data.jumpRemaining = jumpDelay;
 
-            _data.bounceSpeed = (float)0.0;
+            _data.bounceSpeed = 0.0f;
         }
         else if (_animator != null)
         {
-            _animator.speed = (float)1.0;
+            _animator.speed = 1.0f;
         }
 
         return false;
