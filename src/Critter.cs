@@ -549,13 +549,13 @@ public class Critter : MonoBehaviour
         _data.scorePosition.y += Time.deltaTime * scoreSpeed;
         _scoreTransform.anchoredPosition = _data.scorePosition;
 
-        float sec = (scoreFade - _data.scoreDuration) / scoreFade;
-        if (sec < 0.0f)
+        float alpha = (scoreFade - _data.scoreDuration) / scoreFade;
+        if (alpha < 0.0f)
         {
-            sec = 0.0f;
+            alpha = 0.0f;
         }
 
-        _data.scoreColor.a = sec;
+        _data.scoreColor.a = alpha;
         scoreEffect.color = scoreText.color = _data.scoreColor;
 
         // The timeout is measured by the same timer as the fade, so a timeout shorter than

@@ -618,15 +618,15 @@ public class Critters : MonoBehaviour {
             // Between the two scores, a random threshold decides skips: a score below the
             // threshold skips this spawn, so skips grow rarer as the score nears
             // bonusScoreRange.y.
-            bool special = false;
+            bool skip = false;
             if (_world.Score < bonusScoreRange.y)
             {
-                int point = _data.random.Range(bonusScoreRange.x, bonusScoreRange.y);
-                special = _world.Score < point;
+                int threshold = _data.random.Range(bonusScoreRange.x, bonusScoreRange.y);
+                skip = _world.Score < threshold;
             }
 
             // A skipped spawn still advances the rate, but by only half the gain.
-            if (special)
+            if (skip)
             {
                 _data.bonusRate += bonusRateGain * 0.5f;
             }
@@ -645,7 +645,7 @@ public class Critters : MonoBehaviour {
                 _data.bonusRate.y = bonusRateLimit.y;
             }
 
-            if (special)
+            if (skip)
             {
                 return;
             }

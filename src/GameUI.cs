@@ -167,7 +167,7 @@ public class GameUI : MonoBehaviour, IAchievementHandler
         shopTimer.fillAmount = fraction;
     }
 
-    public void SetGameStats(int score, int nuts, float time, uint seed, int trail)
+    public void SetGameStats(int score, int nuts, float time, uint seed, int rank)
     {
         int minutes = (int)(time / 60);
         int seconds = (int)time - 60 * minutes;
@@ -177,7 +177,7 @@ public class GameUI : MonoBehaviour, IAchievementHandler
         overStats[3].SetText(RandomSeed.IntToString(seed));
         // The scoreboard wakes with its frame, so the frame is shown before it is filled.
         overFrame.SetActive(true);
-        overScoreUI.FillScoresLocal(_world.CurrentMode.name, trail);
+        overScoreUI.FillScoresLocal(_world.CurrentMode.name, rank);
     }
 
     public void ToggleGameUI(bool show)

@@ -24,11 +24,11 @@ public class Guide : MonoBehaviour
         // time step.
         float delta = Mathf.Sqrt(vy0 * vy0 - 2.0f * gravity * (y0 - target));
 
-        float numerator = (-vy0 - delta) * _divisor;
+        float step = (-vy0 - delta) * _divisor;
 
         for (int i = 0; i < resolution; ++i)
         {
-            float time = i * numerator;
+            float time = i * step;
 
             _positions[i].x = x0 + vx0 * time;
             _positions[i].y = y0 + vy0 * time + 0.5f * gravity * time * time;

@@ -591,16 +591,16 @@ public class MainMenuUI : MonoBehaviour, IMoveHandler, ISubmitHandler {
 			// otherwise the shift would feed back into itself from frame to frame.
 			float bottom = (_inputCorners[0].y / scale) - _inputOffset.y;
 			float top = (_inputCorners[1].y / scale) - _inputOffset.y;
-			float h = height / scale;
+			float keyboard_height = height / scale;
 			float screen_height = Screen.height / scale;
-			// Scale 2, keyboard 800 gives h 400; an input bottom at 300 gives 150, so with padding
-			// 20 delta1 is 270. With a screen of 2000 and an input top at 400, delta2 is 780, and
-			// the panel moves up 270.
-			float delta1 = Mathf.Max(0f, h + inputPadding - bottom);
-			float delta2 = Mathf.Max(0f, screen_height - inputPadding - top);
+			// Scale 2, keyboard 800 gives keyboard_height 400; an input bottom at 300 gives 150, so
+			// with padding 20 clear_shift is 270. With a screen of 2000 and an input top at 400,
+			// max_shift is 780, and the panel moves up 270.
+			float clear_shift = Mathf.Max(0f, keyboard_height + inputPadding - bottom);
+			float max_shift = Mathf.Max(0f, screen_height - inputPadding - top);
 			// Taking the smaller shift keeps the input's top below the screen top less the
 			// padding.
-			_inputOffset.y = Mathf.Min(delta1, delta2);
+			_inputOffset.y = Mathf.Min(clear_shift, max_shift);
 		} else {
 			// The panel drops back whenever no field qualifies or the keyboard is hidden.
 			_inputOffset.y = 0f;

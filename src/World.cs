@@ -446,12 +446,11 @@ public class World : MonoBehaviour
     {
       // After AddUpgrade succeeds, every card still on offer has its price repainted from Prices,
       // which may have changed. Cards already taken are Invalid and are skipped.
-      for (int update = 0; update < UpgradesData.ShopSize; update++)
+      for (int slot = 0; slot < UpgradesData.ShopSize; slot++)
       {
-        if (_upgrades.ShopUpgrades[update] != UpgradeType.Invalid)
+        if (_upgrades.ShopUpgrades[slot] != UpgradeType.Invalid)
         {
-          Upgrade modify = upgrades[(int)_upgrades.ShopUpgrades[update]];
-          gameUI.shop.SetCardPrice(update, _upgrades.Prices[update]);
+          gameUI.shop.SetCardPrice(slot, _upgrades.Prices[slot]);
         }
       }
     }
@@ -793,7 +792,7 @@ public class World : MonoBehaviour
     // Resume particle weathers, if we're rendering per our configuration.
     if (_particles != null)
     {
-      // _state was just restored from _data.state, which shown code only ever sets to Playing,
+      // _state was just restored from _data.state, which this class only ever sets to Playing,
       // Shop or RoundOver, so the branches at the end cover every saved state. Weather is
       // restarted here, and if a stop was saved in progress it keeps playing until that stop ends.
       _particles.Play();
@@ -1361,9 +1360,9 @@ public class World : MonoBehaviour
       HighScore high = new HighScore(account.Name, _data.seed,
         _data.score, _data.seeded);
 
-      // Add our game to our statistics, which includes recording a trail
-      // stat set for us to advance stats onto after some analysis.
-      int trail = _stats.AddGame(_mode.name, high, _data.nuts,
+      // Add our game to our statistics, which gives back the rank of its score
+      // in the mode's table (or -1) for the game over screen to highlight.
+      int rank = _stats.AddGame(_mode.name, high, _data.nuts,
         _data.hits, _data.bounces, (int)_data.time);
 
       // Report to online services if we have on; this will do Steam, among
@@ -1394,7 +1393,7 @@ public class World : MonoBehaviour
 
       // Set the stats for the UI, and flip our lid in the UI too!
       gameUI.SetGameStats(_data.score, _data.nuts, _data.time,
-        _data.seed, trail);
+        _data.seed, rank);
       // Final statistics are shown on the game-over screen while the game UI is hidden.
       gameUI.ToggleOverUI(true);
       gameUI.ToggleGameUI(false);
@@ -1896,7 +1895,7 @@ public class World : MonoBehaviour
         // Partially mutate our velocity from each time update, including
         // a single second for any anti-consecutive power up one hits; this
         // is what we also capped in our accumulation, or at least mirrored.
-        float next = Time.deltaTime * _data.timeStopVelocity;
+        float drain = Time.deltaTime * _data.timeStopVelocity;
 
         // Update our time-out acceleration if we're still playing in a
         // valid state, otherwise set our velocity to our default constant.
@@ -1915,10 +1914,10 @@ public class World : MonoBehaviour
         // Advance our timing methods, so we can assert our advancement
         // consistently all in the handlers. Also record our accumulation
         // progress for statistics and achievements later.
-        _data.timeStopRemaining -= next;
+        _data.timeStopRemaining -= drain;
         // Accumulates across all stops in this game (Reset clears it); the achievement reports on
         // every frame once the total reaches 30 seconds.
-        _data.timeStopTotal += next;
+        _data.timeStopTotal += drain;
         if (_data.timeStopTotal >= 30.0f)
         {
           Platform.ReportAchievement(AchievementType.Timelord, true);
