@@ -190,7 +190,7 @@ public class Backdrop : MonoBehaviour
         // The chance to place grows by clutterIncrement at each column that is passed over. With
         // base 0.1 and increment 0.05, the odds go 10%, 15%, 20% and so on until a prop lands,
         // then drop back to the base.
-        var skip = theme.clutterBase;
+        var placeChance = theme.clutterBase;
 
         // We sift through the meshes for a "unique" one to be placed at the back of the clutter
         MeshInfo unique = null;
@@ -209,9 +209,9 @@ public class Backdrop : MonoBehaviour
         var lastClassification = -1;
         for (var j = 0; j < vertexCount; j++)
         {
-            if (Random.value > skip)
+            if (Random.value > placeChance)
             {
-                skip += theme.clutterIncrement;
+                placeChance += theme.clutterIncrement;
                 continue;
             }
 
@@ -272,7 +272,7 @@ public class Backdrop : MonoBehaviour
             _clutterEntries[i].position.y = 0;
             _clutterEntries[i].position.z = clutterDepth + info.depth;
 
-            skip = theme.clutterBase; // Reset skip probability
+            placeChance = theme.clutterBase; // Reset place chance
 
             // Skip ahead
             j += theme.clutterGap + info.size;
@@ -383,9 +383,9 @@ public class Backdrop : MonoBehaviour
             _treeFill[i] = false;
 
         var origin = vertexCount / 2;
-        // The upper bound is exclusive, and placement stops at treesPerLayer - 1. treeIndex is not
+        // The upper bound is exclusive, and placement stops at treeLimit - 1. treeIndex is not
         // reset per layer, so this cap counts trees from all layers together.
-        var treesPerLayer = Random.Range(theme.treeCount.x, theme.treeCount.y);
+        var treeLimit = Random.Range(theme.treeCount.x, theme.treeCount.y);
         var indexCount = 0;
         var pointCount = 0;
         var treeIndex = 0;
@@ -398,7 +398,7 @@ public class Backdrop : MonoBehaviour
             // as further back.
             var offset = Random.Range(theme.hillC.x, theme.hillC.y) + theme.hillScale * (i + 1);
             var shift = Random.Range(theme.hillD.x, theme.hillD.y);
-            var slo = Random.Range(theme.hillE.x, theme.hillE.y);
+            var slope = Random.Range(theme.hillE.x, theme.hillE.y);
 
             // The gradient position climbs 0.25–0.5 per layer, so layer 0 samples 0.25–0.5 and
             // layer 1 samples 0.5–1.0.
@@ -412,9 +412,9 @@ public class Backdrop : MonoBehaviour
             for (var j = 0; j < vertexCount; j++)
             {
                 point.x = j - origin;
-                // Cosine ridge with a linear tilt. With A = 2, B = 0.1, shift = 0, slo = 0 and
+                // Cosine ridge with a linear tilt. With A = 2, B = 0.1, shift = 0, slope = 0 and
                 // offset = 5, x = 0 gives y = 7, and x = 10π gives y = 3.
-                point.y = scaleA * Mathf.Cos(scaleB * (point.x - shift)) * (1 + slo * point.x) + offset;
+                point.y = scaleA * Mathf.Cos(scaleB * (point.x - shift)) * (1 + slope * point.x) + offset;
 
                 _hillVertices[pointCount] = point;
                 _hillNormals[pointCount] = Vector3.back;
@@ -424,7 +424,7 @@ public class Backdrop : MonoBehaviour
                 if (j > theme.treeGap && j < vertexCount - theme.treeGap)
                 {
                     // Place a tree?
-                    if (_treeLayers != null && treeIndex < treesPerLayer - 1)
+                    if (_treeLayers != null && treeIndex < treeLimit - 1)
                     {
                         // Columns strictly more than treeGap from each end are the only ones
                         // allowed, so the buffer j ± treeGap stays inside _treeFill.

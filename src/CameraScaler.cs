@@ -31,7 +31,7 @@ public class CameraScaler : MonoBehaviour
     private float _lastChange;
     private float _scaleFactor;
     private float _aspectFactor;
-    private float _aspectRange;
+    private float _inverseAspectSpan;
 
     private void Update()
     {
@@ -57,7 +57,7 @@ public class CameraScaler : MonoBehaviour
         float offsetFactor = Mathf.Clamp(aspectRatio, aspectRange.x, aspectRange.y);
         // Maps the clamped aspect into 0..1: aspectRange (1.3, 2.2) with aspect 1.78 gives about
         // 0.53.
-        offsetFactor = (offsetFactor - aspectRange.x) * _aspectRange;
+        offsetFactor = (offsetFactor - aspectRange.x) * _inverseAspectSpan;
         float offset = Mathf.Lerp(offsetRange.x, offsetRange.y, offsetFactor);
 
         // Only use this scaling size if constraints are enforced
@@ -99,7 +99,7 @@ public class CameraScaler : MonoBehaviour
         _position = _camera.transform.position;
         _lastChange = Time.time;
         // aspectRange.x and aspectRange.y must differ.
-        _aspectRange = 1f / (aspectRange.y - aspectRange.x);
+        _inverseAspectSpan = 1f / (aspectRange.y - aspectRange.x);
 
         _aspectFactor = targetScreenSize.y / targetScreenSize.x;
         _scaleFactor = targetSize / _aspectFactor;

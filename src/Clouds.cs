@@ -62,20 +62,20 @@ public class Clouds : MonoBehaviour
             // Rebuild keeps the existing clouds where they are and only recolors them from the new
             // theme. With 6 old clouds and a count of 4, the first 4 are kept and the method
             // returns. With 4 old and 6 new, the last 2 are generated below.
-            CloudLayer[] temp = _clouds;
+            CloudLayer[] oldClouds = _clouds;
             _clouds = new CloudLayer[_world.CurrentTheme.cloudCount];
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < oldClouds.Length; i++)
             {
                 if (i >= _world.CurrentTheme.cloudCount) return;
-                _clouds[i].render = temp[i].render;
-                _clouds[i].mesh = temp[i].mesh;
-                _clouds[i].transform = temp[i].transform;
-                _clouds[i].position = temp[i].position;
-                _clouds[i].scale = temp[i].scale;
-                _clouds[i].speed = temp[i].speed;
+                _clouds[i].render = oldClouds[i].render;
+                _clouds[i].mesh = oldClouds[i].mesh;
+                _clouds[i].transform = oldClouds[i].transform;
+                _clouds[i].position = oldClouds[i].position;
+                _clouds[i].scale = oldClouds[i].scale;
+                _clouds[i].speed = oldClouds[i].speed;
                 GenerateColor(i);
             }
-            for (int i = temp.Length; i < _clouds.Length; i++)
+            for (int i = oldClouds.Length; i < _clouds.Length; i++)
             {
                 _clouds[i].render = new RenderParams(material);
                 _clouds[i].render.matProps = new MaterialPropertyBlock();

@@ -142,16 +142,16 @@ public class HighScores
        HighScores scores = new HighScores(Scoreboard.PageSize);
         try
         {
-            HighScores temp = JsonUtility.FromJson<HighScores>(File.ReadAllText(file_path));
+            HighScores loaded = JsonUtility.FromJson<HighScores>(File.ReadAllText(file_path));
             for(int i = 0; i < Scoreboard.PageSize; ++i)
             {
-            if(i >= temp.scores.Length)
+            if(i >= loaded.scores.Length)
                 break;
 
-                scores.scores[i].score = temp.scores[i].score;
-            scores.scores[i].seed = temp.scores[i].seed;
-                scores.scores[i].time = temp.scores[i].time;
-            scores.scores[i].seeded = temp.scores[i].seeded;
+                scores.scores[i].score = loaded.scores[i].score;
+            scores.scores[i].seed = loaded.scores[i].seed;
+                scores.scores[i].time = loaded.scores[i].time;
+            scores.scores[i].seeded = loaded.scores[i].seeded;
             }
 
             return scores;

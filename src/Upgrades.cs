@@ -128,14 +128,14 @@ public class Upgrades
 
     public Upgrades()
     {
-        // 40 slots, matching the 40 upgrade entries that Reset and Reload walk, plus 9 category
-        // counters.
-        _upgrades = new Upgrade[40];
-        _availableUpgrades = new int[3, 40];
-        _availableUpgradeCounts = new int[3];
-        _generateUpgrades = new int[3, 40];
-        _generateUpgradeCounts = new int[3];
-        _categories = new int[9];
+        // One slot for each upgrade type, matching the upgrade entries that Reset and Reload walk,
+        // plus one counter for each category.
+        _upgrades = new Upgrade[(int)UpgradeType.Count];
+        _availableUpgrades = new int[(int)UpgradeRarity.Count, (int)UpgradeType.Count];
+        _availableUpgradeCounts = new int[(int)UpgradeRarity.Count];
+        _generateUpgrades = new int[(int)UpgradeRarity.Count, (int)UpgradeType.Count];
+        _generateUpgradeCounts = new int[(int)UpgradeRarity.Count];
+        _categories = new int[(int)UpgradeCategory.Count];
         _index = 0;
     }
 
@@ -163,11 +163,11 @@ public class Upgrades
         // seed.
         _data.random.Reset(seed ^ UpgradesData.Seed);
 
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < (int)UpgradeRarity.Count; ++i)
         {
             _availableUpgradeCounts[i] = 0;
         }
-        for (int i = 0; i < 40; ++i)
+        for (int i = 0; i < (int)UpgradeType.Count; ++i)
         {
             _data.hasUpgrade[i] = 0;
             _data.upgrades[i] = UpgradeType.Invalid;
@@ -203,11 +203,11 @@ public class Upgrades
     /// </summary>
     public void Reload(uint seed)
     {
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < (int)UpgradeRarity.Count; ++i)
         {
             _availableUpgradeCounts[i] = 0;
         }
-        for (int i = 0; i < 40; ++i)
+        for (int i = 0; i < (int)UpgradeType.Count; ++i)
         {
             int rarity = (int)_world.upgrades[i].rarity;
             _availableUpgrades[rarity, _availableUpgradeCounts[rarity]] = i;
@@ -223,7 +223,7 @@ public class Upgrades
         }
 
         _index = 0;
-        for (int i = 0; i < 40; ++i)
+        for (int i = 0; i < _data.upgrades.Length; ++i)
         {
             if (_data.upgrades[i] == UpgradeType.Invalid)
             {
@@ -312,7 +312,7 @@ public class Upgrades
     public void Generate(ShopType type, float[] rarities)
     {
         // Initialize generation mask from availables
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < (int)UpgradeRarity.Count; ++i)
         {
             _generateUpgradeCounts[i] = _availableUpgradeCounts[i];
             // Copying the pools stops one shop from offering a unique upgrade twice, without
@@ -348,10 +348,10 @@ public class Upgrades
                 // On the regular shop, a tier with no unique upgrade left is exhausted too.
                 if (type == ShopType.Regular)
                 {
-                    int unique = 0;
+                    int unique_count = 0;
                     for (int j = 0; j < choices; ++j)
-                        if (_world.upgrades[_generateUpgrades[tier, j]].unique) ++unique;
-                    if (unique == 0) choices = 0;
+                        if (_world.upgrades[_generateUpgrades[tier, j]].unique) ++unique_count;
+                    if (unique_count == 0) choices = 0;
                 }
                 if (choices == 0)   // Exhausted choices, move to next tier
                 {
@@ -518,9 +518,9 @@ public class UpgradesData : IJSONWriteable, IJSONReadable
 
     public UpgradesData()
     {
-        hasUpgrade = new int[40];
+        hasUpgrade = new int[(int)UpgradeType.Count];
 
-        upgrades = new UpgradeType[40];
+        upgrades = new UpgradeType[(int)UpgradeType.Count];
         for (int i = 0; i < upgrades.Length; ++i)
         {
             upgrades[i] = UpgradeType.Invalid;
