@@ -164,10 +164,9 @@ public class CardUI : MonoBehaviour, IPointerEnterHandler, ISelectHandler, IPoin
         if (_button == null || _selected || !_button.interactable)
             return;
 
-        GameObject selected_before = EventSystem.current.currentSelectedGameObject;
         // Clearing the EventSystem selection sends OnDeselect to whichever object held it, so a
         // hovered card and a navigation-selected card do not both look selected.
-        if (selected_before != gameObject)
+        if (EventSystem.current.currentSelectedGameObject != gameObject)
             EventSystem.current.SetSelectedGameObject(null);
         SetSelected(true, true);
     }

@@ -523,8 +523,7 @@ public class Critter : MonoBehaviour
             scoreText.SetText("+{0}", _data.points);
             scoreText.fontSize = Mathf.Lerp(scoreSize.x, scoreSize.y, ratio);
             // Stored so UpdateDying can fade the alpha while keeping the hue.
-            Color color = _data.scoreColor = scoreColor.Evaluate(ratio);
-            scoreText.color = scoreEffect.color = color;
+            scoreText.color = scoreEffect.color = _data.scoreColor = scoreColor.Evaluate(ratio);
 
             _world.UpdateScore(_data.points);
         }

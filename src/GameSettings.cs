@@ -34,13 +34,12 @@ public struct GameSettings
     public void SaveFile(string file_name)
     {
     string file_path = Application.persistentDataPath + "/" + file_name;
-    string data = JsonUtility.ToJson(this);
-    System.IO.File.WriteAllText(file_path, data);
+    System.IO.File.WriteAllText(file_path, JsonUtility.ToJson(this));
     }
 
     public static GameSettings LoadPrefs()
     {
-    GameSettings settings = new GameSettings{
+    return new GameSettings{
         weather = PlayerPrefs.GetInt(_WeatherKey, 1) > 0,
         theme = (ThemeType)PlayerPrefs.GetInt(_ThemeKey, (int)ThemeType.Park),
         music = PlayerPrefs.GetInt(_SoundMusicKey, 1) > 0,
@@ -49,8 +48,6 @@ public struct GameSettings
         share = PlayerPrefs.GetInt(_ShareScoresKey, 0) > 0,
         shareConsent = PlayerPrefs.GetInt(_ShareScoresConsentKey, 0) > 0
     };
-
-    return settings;
     }
 
     public static GameSettings LoadFile(string file_name)
@@ -67,11 +64,9 @@ public struct GameSettings
 
     Debug.Log("Loading settings file <" + file_path + ">");
 
-        GameSettings settings;
         try
         {
-            settings = JsonUtility.FromJson<GameSettings>(System.IO.File.ReadAllText(file_path));
-            return settings;
+            return JsonUtility.FromJson<GameSettings>(System.IO.File.ReadAllText(file_path));
         } catch (Exception) {}
 
     GameSettings default_settings = new GameSettings

@@ -38,8 +38,7 @@ public class GameStats
     public void SaveFile(string prefix, string base_name)
     {
     string file_path = Stats.FormatFilePath(prefix, base_name);
-    string data = JsonUtility.ToJson(this);
-    File.WriteAllText(file_path, data);
+    File.WriteAllText(file_path, JsonUtility.ToJson(this));
     }
 
     public static GameStats LoadPrefs(string prefix, bool fallback)

@@ -92,8 +92,7 @@ public class HighScores
     public void SaveFile(string prefix, string base_name)
     {
     string file_path = Stats.FormatFilePath(prefix, base_name);
-    string data = JsonUtility.ToJson(this);
-    File.WriteAllText(file_path, data);
+    File.WriteAllText(file_path, JsonUtility.ToJson(this));
     }
 
     public static HighScores LoadPrefs(string prefix, bool fallback)

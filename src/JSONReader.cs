@@ -68,8 +68,7 @@ public class JSONReader
 
 		using ( SHA256 algorithm = new SHA256Managed() )
 		{
-			byte[] bytes = algorithm.ComputeHash( Encoding.UTF8.GetBytes( result ) );
-			foreach ( byte element in bytes )
+			foreach ( byte element in algorithm.ComputeHash( Encoding.UTF8.GetBytes( result ) ) )
 			{
 				// "X2" writes each of the 32 digest bytes as two uppercase hex digits, for example
 				// byte 10 becomes "0A", giving a fixed 64-character result.

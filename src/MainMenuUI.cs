@@ -637,9 +637,8 @@ public class MainMenuUI : MonoBehaviour, IMoveHandler, ISubmitHandler {
 		} else if (authentication == AuthenticationResult.ScoreSharing) {
 			ShowModal(MainMenuUIModal.Share);
 			_settings.ClearInfo();
-			Account account = Platform.CurrentAccount();
 			// shareDescriptions is indexed by the account type cast to int.
-			shareField.text = shareDescriptions[(int)account.Type];
+			shareField.text = shareDescriptions[(int)Platform.CurrentAccount().Type];
 		} else if (_settings.ShowInfo) {
 			ShowModal(MainMenuUIModal.Info);
 		}

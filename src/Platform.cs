@@ -105,8 +105,7 @@ public class Platform
     /// <returns>String containing build info</returns>
     public static string BuildString()
     {
-        string retval = string.Format("v{0}d", Application.version);
-        return retval;
+        return string.Format("v{0}d", Application.version);
     }
 
     public static QualityLevel DefaultQuality()

@@ -97,8 +97,7 @@ public class PlayUI : PageUI {
             seededPlay.gameObject.SetActive(false);
             seededButton.SetDisabled(true);
         } else {
-            int index = (int)_seedMode;
-            GameMode mode = world.modes[index];
+            GameMode mode = world.modes[(int)_seedMode];
             seededMode.text = mode.label;
             seededCover.sprite = mode.previews[1];
             seededPlay.gameObject.SetActive(true);
@@ -254,8 +253,7 @@ public class PlayUI : PageUI {
         SaveData save = SaveData.Instance;
         // The saved mode's enum value indexes world.modes, so the array order must follow the
         // enum.
-        int index = (int)save.world.mode;
-        GameMode mode = world.modes[index];
+        GameMode mode = world.modes[(int)save.world.mode];
 
         resumeMode.text = mode.label;
         resumeCover.sprite = mode.previews[1];

@@ -199,8 +199,7 @@ public class Powerups : MonoBehaviour
 
             // The generator returns an index into powerupProbabilities, whose base weights
             // Configure loaded, and that entry gives the type to spawn.
-            var result = _data.powerupGenerator.Generate();
-            var type = _mode.powerupProbabilities[result].type;
+            var type = _mode.powerupProbabilities[_data.powerupGenerator.Generate()].type;
 
             var spawn = Vector3.zero;
 

@@ -139,8 +139,7 @@ public partial class ProgressUI : PageUI {
         _modeOptions = new List<TMP_Dropdown.OptionData>();
 
         for (int i = 0; i < world.modes.Length; ++i) {
-            TMP_Dropdown.OptionData data = new TMP_Dropdown.OptionData(world.modes[i].label);
-            _modeOptions.Add(data);
+            _modeOptions.Add(new TMP_Dropdown.OptionData(world.modes[i].label));
         }
     }
 }

@@ -103,10 +103,7 @@ public class RoundOverUI : MonoBehaviour
                 {
                     animateRows[i].gameObject.SetActive(false);
                 }
-                if (animated)
-                {
-                    StartCoroutine(AnimateRows());
-                }
+                StartCoroutine(AnimateRows());
             }
             else
             {

@@ -97,8 +97,7 @@ public class SaveData : IJSONWriteable, IJSONReadable
         writer.KeyValue("powerups", powerups);
         writer.KeyValue("slingshot", slingshot);
         writer.KeyValue("upgrades", upgrades);
-        string hash = writer.EndHashing(_HashKey);
-        writer.KeyValue("hash", hash);
+        writer.KeyValue("hash", writer.EndHashing(_HashKey));
     }
 
     /// <summary>

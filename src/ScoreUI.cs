@@ -300,8 +300,7 @@ public partial class ScoreUI : MonoBehaviour, IScoreboardHandler
         {
             scrollFrame[i].SetActive(false);
         }
-        HighScores scores = _stats.ScoresForMode(mode);
-        SetHighScores(scores.scores, highlight, 0, true);
+        SetHighScores(_stats.ScoresForMode(mode).scores, highlight, 0, true);
     }
 
     // remove all the data off of the rows

@@ -437,8 +437,7 @@ public class SettingsUI : PageUI
         {
             if (world.themes[i].enabled)
             {
-                TMP_Dropdown.OptionData option = new TMP_Dropdown.OptionData(world.themes[i].name);
-                _themeOptions.Add(option);
+                _themeOptions.Add(new TMP_Dropdown.OptionData(world.themes[i].name));
             }
         }
         // The fullscreen row is shown only on desktop platforms.

@@ -445,8 +445,7 @@ public class Slingshot : MonoBehaviour
                 }
                 else
                 {
-                    int index = _data.nutGenerator.Generate();
-                    _data.next = _mode.nutProbabilities[index].type;
+                    _data.next = _mode.nutProbabilities[_data.nutGenerator.Generate()].type;
                 }
                 _data.currentIndex = -1;
                 _world.gameUI.UpdateNuts(_data.current, _data.next, true);

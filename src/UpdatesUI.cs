@@ -247,8 +247,7 @@ public class UpdatesUI : MonoBehaviour {
 			header.Append(note.date);
 			header.Append("</color></size>");
 
-			var row_object = Instantiate(rowPrefab, scrollContents.transform, false);
-			var row = row_object.GetComponent<UpdatesRowUI>();
+			var row = Instantiate(rowPrefab, scrollContents.transform, false).GetComponent<UpdatesRowUI>();
 			// Every row starts with a separator because the final row is only known after
 			// filtering ends.
 			row.ConfigureRow(header.ToString(), text.ToString(), false);

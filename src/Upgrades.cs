@@ -258,10 +258,9 @@ public class Upgrades
         }
 
         // Update total purchases for this type
-        int type = (int)upgrade.type;
         // Counts every purchase, so HasUpgrade is true after the first, and a consumable bought
         // twice counts 2.
-        ++_data.hasUpgrade[type];
+        ++_data.hasUpgrade[(int)upgrade.type];
 
         // Don't need to do anything for non unique (consumable) items
         if (!upgrade.unique)
